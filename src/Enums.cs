@@ -38,7 +38,12 @@ namespace SOLLAVO.Core.Api
         /// <summary>
         /// Formulario para descargas
         /// </summary>
-        ExportDownload = 6
+        ExportDownload = 6,
+
+        /// <summary>
+        /// Formulario de vista
+        /// </summary>
+        View = 7
 
     }
 

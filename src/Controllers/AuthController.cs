@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using SOLLAVO.Core.Api.Models;
 using SOLLAVO.Core.Cache;
-using SOLLAVO.Core.Extensions;
 using SOLLAVO.Core.Security.BR;
 using SOLLAVO.Core.Security.BR.Custom;
 using SOLLAVO.Core.Security.BusinessObjects;

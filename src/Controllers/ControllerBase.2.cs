@@ -143,30 +143,16 @@ namespace SOLLAVO.Core.Api.Controllers
 
         }
 
-        private Microsoft.AspNetCore.Http.HttpRequest Request { get; set; }
+        /// <summary>
+        /// The current request, read when used, since MVC sets the context only after the
+        /// controller is constructed; null outside a request.
+        /// </summary>
+        private Microsoft.AspNetCore.Http.HttpRequest Request { get { return HttpContext?.Request; } }
 
         /// <summary>
         /// Obtiene o establece objeto <see cref="SOLLAVO.Core.My.ContextRequest"/>
         /// </summary>
         public SOLLAVO.Core.My.ContextRequest ContextRequest { get; set; }
-        /// <summary>
-        /// During construction MVC has not yet assigned the controller context, so HttpContext is
-        /// normally null here and Request may stay null; every Request use below is guarded for
-        /// that case.
-        /// </summary>
-        protected ControllerBase()
-        {
-            if (HttpContext != null)
-            {
-                Request = HttpContext.Request;
-            }
-
-            // This reads ControllerContext, which MVC creates on demand, so it does not throw when
-            // no context has been assigned.
-            if (Request == null && ControllerContext.HttpContext != null) Request = ControllerContext.HttpContext.Request;
-
-
-        }
 
 
 

@@ -7,27 +7,17 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using SOLLAVO.Core.Api.Models;
-using SOLLAVO.Core.BOManager;
-using SOLLAVO.Core.Cache.Caching;
-using SOLLAVO.Core.Cache.Caching.InternalCache;
 using SOLLAVO.Core.Common.Entities;
 using SOLLAVO.Core.DAL;
 using SOLLAVO.Core.Entities;
-using SOLLAVO.Core.Generated.Entities;
-using SOLLAVO.Core.Generated.Managers;
-using SOLLAVO.Core.Generated.BR;
-using SOLLAVO.Core.Helpers;
 using SOLLAVO.Core.My;
-using SOLLAVO.Core.SearchEngine;
 using SOLLAVO.Core.Security.BR;
 using SOLLAVO.Core.Security.BusinessObjects;
 using SOLLAVO.Core.Web;
 using SOLLAVO.Core.Security;
 using Formatting = Newtonsoft.Json.Formatting;
-using SOLLAVO.Core.Constants;
 using System.Web;
 using SOLLAVO.Core.Api;
-using SOLLAVO.Core.Generated.BR.AutoSave;
 using Newtonsoft.Json;
 
 
@@ -371,7 +361,7 @@ namespace SOLLAVO.Core.Api.Controllers
                             
                     if (string.IsNullOrEmpty(data.AppKey))
                     {
-                        data.AppKey = Web.Mvc.Utils.GetRouteDataOrQueryParam(ControllerContext, "area"); ;
+                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area"); ;
                     }
                     
                     if (!string.IsNullOrEmpty(data.AppKey))
@@ -459,7 +449,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                         if (string.IsNullOrEmpty(data.AppKey))
                         {
-                            data.AppKey = Web.Mvc.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
+                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
                         }
                         
                         if (!string.IsNullOrEmpty(data.AppKey))
@@ -534,7 +524,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                         if (string.IsNullOrEmpty(data.AppKey))
                         {
-                            data.AppKey = Web.Mvc.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
+                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
                         }
                         
                         if (!string.IsNullOrEmpty(data.AppKey))
@@ -693,7 +683,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                     if (string.IsNullOrEmpty(data.AppKey))
                     {
-                        data.AppKey = Web.Mvc.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
+                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
                     }
 
                     if (!string.IsNullOrEmpty(data.AppKey))
@@ -761,7 +751,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                     if (string.IsNullOrEmpty(data.AppKey))
                     {
-                        data.AppKey = Web.Mvc.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
+                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
                     }
 
                     if (!string.IsNullOrEmpty(data.AppKey))
@@ -902,7 +892,7 @@ namespace SOLLAVO.Core.Api.Controllers
                 }
             }
 
-            var hashResponse =  Utils.SmartJsonSerialize(uiModel, contextRequest);
+            var hashResponse =  Utils.SmartJsonSerialize(uiModel, contextRequest, false);
             var response = "{\"status\":\"success\", \"data\" :" + hashResponse + "}";
 
             var oresponse  = HttpContext.Items["api-response"];

@@ -1,0 +1,7 @@
+namespace SOLLAVO.Core.Common.Entities
+{
+    public interface IMyModel
+    {
+        string Id { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace SOLLAVO.Core.Common.Entities
+{
+    public class UIFilterView
+    {
+    }
+}

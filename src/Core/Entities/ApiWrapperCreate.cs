@@ -1,0 +1,6 @@
+namespace SOLLAVO.Core.Entities
+{
+    public class ApiWrapperCreate<T> : ApiWrapper<T>
+    {
+    }
+}

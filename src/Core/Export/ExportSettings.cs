@@ -1,0 +1,6 @@
+namespace SOLLAVO.Core.Export
+{
+    public class ExportSettings
+    {
+    }
+}

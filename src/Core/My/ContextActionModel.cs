@@ -1,0 +1,6 @@
+namespace SOLLAVO.Core.My
+{
+    public class ContextActionModel<T>
+    {
+    }
+}

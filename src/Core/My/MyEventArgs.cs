@@ -1,0 +1,8 @@
+using System;
+
+namespace SOLLAVO.Core.My
+{
+    public class MyEventArgs<T> : EventArgs
+    {
+    }
+}

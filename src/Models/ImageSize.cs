@@ -1,0 +1,6 @@
+namespace SOLLAVO.Core.Api.Models
+{
+    public class ImageSize
+    {
+    }
+}
