@@ -35,15 +35,19 @@ namespace BackEnd.Tests
             builder.UseSetting("FirebaseAuth", FirebaseAuth.ToString());
         }
 
-        public async Task<JToken> Post(string url, object body, string bearer = null)
+        public async Task<string> PostText(string url, object body, string bearer = null)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
             if (bearer != null)
             {
                 request.Headers.Add("Authorization", "Bearer " + bearer);
             }
-            var text = await (await Client.SendAsync(request)).Content.ReadAsStringAsync();
-            return text.StartsWith("{") || text.StartsWith("\"") ? JToken.Parse(text) : new JValue(text);
+            return await (await Client.SendAsync(request)).Content.ReadAsStringAsync();
+        }
+
+        public async Task<JToken> Post(string url, object body, string bearer = null)
+        {
+            return JToken.Parse(await PostText(url, body, bearer));
         }
 
         public async Task<JToken> Register(string email, string password = "secret1", string appKey = "app1")
