@@ -23,7 +23,7 @@ namespace SOLLAVO.Core.Security.BR
 
         public secUser GetValidatedUser(string username, string password, secUser user, secUser_LoginProviders userProvider, string appKey, ContextRequest contextRequest)
         {
-            return GetValidatedUser(username, password, null, user, userProvider, appKey, contextRequest?.Company?.GuidCompany.ToString());
+            return GetValidatedUser(username, password, null, user, userProvider, appKey, null);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace SOLLAVO.Core.Security.BR
 
         public secUser ValidateAndGetUser(string username, string password)
         {
-            return GetValidatedUser(username, password, null, null, null, null, (string)null);
+            return GetValidatedUser(username, password, null, null, null, null, null);
         }
 
         /// <summary>
