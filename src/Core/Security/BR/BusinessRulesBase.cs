@@ -37,7 +37,7 @@ namespace SOLLAVO.Core.Security.BR
         {
             using (var db = new DataContext())
             {
-                var key = db.Model.FindEntityType(typeof(T)).FindPrimaryKey().Properties[0].PropertyInfo;
+                var key = KeyOf(db);
                 if ((Guid)key.GetValue(entity) == Guid.Empty)
                 {
                     key.SetValue(entity, Utilities.UUID.NewSequential());
@@ -46,6 +46,11 @@ namespace SOLLAVO.Core.Security.BR
                 db.SaveChanges();
                 return entity;
             }
+        }
+
+        private static System.Reflection.PropertyInfo KeyOf(DataContext db)
+        {
+            return db.Model.FindEntityType(typeof(T)).FindPrimaryKey().Properties[0].PropertyInfo;
         }
 
         public void UpdateAgile(T entity, string[] propertyNames)
@@ -60,7 +65,7 @@ namespace SOLLAVO.Core.Security.BR
         {
             using (var db = new DataContext())
             {
-                var key = db.Model.FindEntityType(typeof(T)).FindPrimaryKey().Properties[0].PropertyInfo;
+                var key = KeyOf(db);
                 var stored = db.Set<T>().Find(key.GetValue(entity));
                 foreach (var name in propertyNames)
                 {

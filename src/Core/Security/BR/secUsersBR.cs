@@ -34,10 +34,9 @@ namespace SOLLAVO.Core.Security.BR
         public secUser GetValidatedUser(string username, string password, string code, secUser user, secUser_LoginProviders userProvider, string appKey, string idCompany)
         {
             var guidUser = user?.GuidUser ?? userProvider?.GuidUser;
-            var name = username?.ToLower();
             var found = guidUser != null
                 ? GetBy(p => p.GuidUser == guidUser).FirstOrDefault()
-                : GetBy(p => p.UserName.ToLower() == name || p.Email.ToLower() == name).FirstOrDefault();
+                : GetByUserNameOrEmail(username).FirstOrDefault();
 
             if (found == null || found.InactiveByCode)
             {
@@ -64,8 +63,13 @@ namespace SOLLAVO.Core.Security.BR
         /// </summary>
         public bool IsEmailAvailable(string email)
         {
-            var name = email?.ToLower();
-            return !GetBy(p => p.UserName.ToLower() == name || p.Email.ToLower() == name).Any();
+            return !GetByUserNameOrEmail(email).Any();
+        }
+
+        private System.Collections.Generic.List<secUser> GetByUserNameOrEmail(string name)
+        {
+            name = name?.ToLower();
+            return GetBy(p => p.UserName.ToLower() == name || p.Email.ToLower() == name);
         }
 
         public override secUser Create(secUser entity, ContextRequest contextRequest = null)
