@@ -39,7 +39,6 @@ namespace SOLLAVO.Core.Api
 
             app.UseAuthentication();
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
-            app.MapControllers();
             app.MapHub<NotificationHub>("/hubs/notifications");
             app.Run();
         }
