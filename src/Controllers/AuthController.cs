@@ -55,6 +55,12 @@ namespace SOLLAVO.Core.Api.Controllers
 
         secUsersBR brUser;
 
+        /// <summary>
+        /// Guards the making of each app key's Firebase app, so that each is made once, with its
+        /// own service account.
+        /// </summary>
+        private static readonly object firebaseAppsLock = new object();
+
         public AuthController()
         {
             brUser = new secUsersBR(true);
@@ -151,14 +157,18 @@ namespace SOLLAVO.Core.Api.Controllers
                             if (Caching.GetFromGlobal("firebase-auth") as bool? == true)
                             {
                                 string pathServiceAccount = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", data.AppKey, "firebase_admin_sdk.json");
-                                var authFirebase = FirebaseAuth.DefaultInstance;
-                                if (authFirebase == null)
+                                FirebaseApp crendentials;
+                                lock (firebaseAppsLock)
                                 {
-                                    var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
-                                    var crendentials = FirebaseApp.Create(options);
+                                    crendentials = FirebaseApp.GetInstance(data.AppKey);
+                                    if (crendentials == null)
+                                    {
+                                        var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
+                                        crendentials = FirebaseApp.Create(options, data.AppKey);
+                                    }
                                 }
 
-                                authFirebase = FirebaseAuth.DefaultInstance;
+                                var authFirebase = FirebaseAuth.GetAuth(crendentials);
 
                                 if (result.FirebaseID == null)
                                 {
@@ -223,7 +233,8 @@ namespace SOLLAVO.Core.Api.Controllers
             }
             catch (Exception e)
             {
-                return Json(new { status = "error", message = "exception", description = e.ToString() });
+                SOLLAVO.Core.My.EventLog.Exception(e, null);
+                return Json(new { status = "error", message = "exception" });
             }
         }
 
@@ -382,17 +393,21 @@ namespace SOLLAVO.Core.Api.Controllers
                         try
                         {
                             string pathServiceAccount = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", data.AppKey, "firebase_admin_sdk.json");
-                            var authFirebase = FirebaseAuth.DefaultInstance;
-                            if (authFirebase == null)
+                            FirebaseApp crendentials;
+                            lock (firebaseAppsLock)
                             {
-                                var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
-                                var crendentials = FirebaseApp.Create(options);
+                                crendentials = FirebaseApp.GetInstance(data.AppKey);
+                                if (crendentials == null)
+                                {
+                                    var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
+                                    crendentials = FirebaseApp.Create(options, data.AppKey);
+                                }
                             }
 
-                            authFirebase = FirebaseAuth.DefaultInstance;
+                            var authFirebase = FirebaseAuth.GetAuth(crendentials);
                             var decodedToken = authFirebase.VerifyIdTokenAsync(data.ProviderToken).Result;
                             if (decodedToken != null && decodedToken.Uid == data.FirebaseID
-                                && (userProvider == null || string.IsNullOrEmpty(userProvider.UIDFirebase) || userProvider.UIDFirebase == decodedToken.Uid))
+                                && (userProvider == null || decodedToken.Uid == (string.IsNullOrEmpty(userProvider.UIDFirebase) ? user.UIDFirebase : userProvider.UIDFirebase)))
                             {
                                 result.TokenExpiresIn = decodedToken.ExpirationTimeSeconds.ToString();
 
@@ -412,7 +427,7 @@ namespace SOLLAVO.Core.Api.Controllers
                         catch (Exception ee)
                         {
                             SOLLAVO.Core.My.EventLog.Exception(ee, contextRequest);
-                            return Json(new { status = "error", message = "token-provider", description = ee.ToString() });
+                            return Json(new { status = "error", message = "token-provider" });
                         }
                     }
 
@@ -432,7 +447,8 @@ namespace SOLLAVO.Core.Api.Controllers
             }
             catch (Exception e)
             {
-                return Json(new { status = "error", message = "exception", description = e.ToString() });
+                SOLLAVO.Core.My.EventLog.Exception(e, null);
+                return Json(new { status = "error", message = "exception" });
             }
         }
 
@@ -490,7 +506,7 @@ namespace SOLLAVO.Core.Api.Controllers
                     else
                         if (!string.IsNullOrWhiteSpace(row))
                     {
-                        data.LastName = row;
+                        data.LastName = data.LastName == null ? row : data.LastName + " " + row;
                     }
                     colName++;
                 }
@@ -516,7 +532,7 @@ namespace SOLLAVO.Core.Api.Controllers
             contextRequest.ApiWrapper.ServerVersion = 3;
             contextRequest.ApiWrapper.AppKey = data.AppKey;
             contextRequest.ApiWrapper.CompanyId = data.IdCompany;
-            contextRequest.Company = new secCompany()
+            contextRequest.Company = string.IsNullOrEmpty(data.IdCompany) ? null : new secCompany()
             {
                 GuidCompany = Guid.Parse(data.IdCompany)
             };
@@ -539,14 +555,18 @@ namespace SOLLAVO.Core.Api.Controllers
                     try
                     {
                         string pathServiceAccount = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", data.AppKey, "firebase_admin_sdk.json");
-                        var authFirebase = FirebaseAuth.DefaultInstance;
-                        if (authFirebase == null)
+                        FirebaseApp crendentials;
+                        lock (firebaseAppsLock)
                         {
-                            var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
-                            var crendentials = FirebaseApp.Create(options);
+                            crendentials = FirebaseApp.GetInstance(data.AppKey);
+                            if (crendentials == null)
+                            {
+                                var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
+                                crendentials = FirebaseApp.Create(options, data.AppKey);
+                            }
                         }
 
-                        authFirebase = FirebaseAuth.DefaultInstance;
+                        var authFirebase = FirebaseAuth.GetAuth(crendentials);
                         var decodedToken = authFirebase.VerifyIdTokenAsync(data.ProviderToken).Result;
                         if (decodedToken != null && decodedToken.Uid == data.FirebaseID)
                         {
@@ -557,7 +577,7 @@ namespace SOLLAVO.Core.Api.Controllers
                             SOLLAVO.Core.My.ContextRequest contextRequestPrevent = contextRequest.CopySafe();
                             contextRequestPrevent.PreventInterceptors = true;
 
-                            secUsersBR.Instance.UpdateAgile(user, contextRequest, new[] { secUser.PropertyNames.InactiveByCode, secUser.PropertyNames.EmailVerified, secUser.PropertyNames.Token });
+                            secUsersBR.Instance.UpdateAgile(user, contextRequestPrevent, new[] { secUser.PropertyNames.InactiveByCode, secUser.PropertyNames.EmailVerified, secUser.PropertyNames.Token });
                             result.Token = data.ProviderToken;
                             result.TokenExpiresIn = decodedToken.ExpirationTimeSeconds.ToString();
                         }
@@ -638,7 +658,8 @@ namespace SOLLAVO.Core.Api.Controllers
             }
             catch (Exception e)
             {
-                return Json(new { status = "error", message = "exception", description = e.ToString() });
+                SOLLAVO.Core.My.EventLog.Exception(e, null);
+                return Json(new { status = "error", message = "exception" });
             }
         }
 
@@ -661,7 +682,8 @@ namespace SOLLAVO.Core.Api.Controllers
             }
             catch (Exception e)
             {
-                return Json(new { status = "error", message = "exception", exception = e.ToString() });
+                SOLLAVO.Core.My.EventLog.Exception(e, null);
+                return Json(new { status = "error", message = "exception" });
             }
         }
 
@@ -705,7 +727,8 @@ namespace SOLLAVO.Core.Api.Controllers
             }
             catch (Exception e)
             {
-                return Json(new { status = "error", message = "exception", exception = e.ToString() });
+                SOLLAVO.Core.My.EventLog.Exception(e, null);
+                return Json(new { status = "error", message = "exception" });
             }
         }
 
@@ -750,7 +773,8 @@ namespace SOLLAVO.Core.Api.Controllers
             }
             catch (Exception e)
             {
-                return Json(new { status = "error", message = "exception", exception = e.ToString() });
+                SOLLAVO.Core.My.EventLog.Exception(e, null);
+                return Json(new { status = "error", message = "exception" });
             }
         }
 
@@ -803,7 +827,8 @@ namespace SOLLAVO.Core.Api.Controllers
             }
             catch (Exception e)
             {
-                return Json(new { status = "error", message = "exception", description = e.ToString() });
+                SOLLAVO.Core.My.EventLog.Exception(e, null);
+                return Json(new { status = "error", message = "exception" });
             }
         }
 

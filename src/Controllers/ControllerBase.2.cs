@@ -593,7 +593,7 @@ namespace SOLLAVO.Core.Api.Controllers
             context.Language = Thread.CurrentThread.CurrentUICulture.ToString();
 
             // This reads context.HttpContext, which GetContextRequest has set to the controller's
-            // context when no context was passed in.
+            // context when no other was passed in.
             if (context.HttpContext.Request != null)
             {
 
@@ -631,12 +631,12 @@ namespace SOLLAVO.Core.Api.Controllers
 
                 }
 
-                // Both calls pass no controller context, so they return only the UseMode or
-                // overrideModule already stored on the controller, or null.
+                // Both read the controller's route, query and form unless the controller has its
+                // own UseMode or overrideModule.
                 var useMode = GetUseMode();
 
                 // Ahora preguntar por override app 
-                var overrideApp = GetOverrideApp(null);
+                var overrideApp = GetOverrideApp(ControllerContext);
 
                 context.UseMode = useMode;
                 context.OverrideApp = overrideApp;
@@ -651,7 +651,7 @@ namespace SOLLAVO.Core.Api.Controllers
         [ApiExplorerSettings(IgnoreApi = true)]
         protected My.ContextRequest GetContextRequest()
         {
-            return GetContextRequest(null);
+            return GetContextRequest(ControllerContext.HttpContext);
         }
 
         /// <summary>
@@ -681,8 +681,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
             GetContextRequestValues(httpContext, result);
 
-            // The domain company is used only as a fallback, and only when an HttpContext was
-            // passed in explicitly.
+            // The domain company is used only as a fallback, when there is an HttpContext.
             if (result.Company == null && httpContext != null)
             {
                 var companyModule = SOLLAVO.Core.Web.Utils.GetDomainCompany(httpContext);
@@ -707,7 +706,7 @@ namespace SOLLAVO.Core.Api.Controllers
         [ApiExplorerSettings(IgnoreApi = true)]
         protected string GetUseMode()
         {
-            return GetUseMode(null);
+            return GetUseMode(ControllerContext);
         }
 
         /// <summary>
@@ -747,7 +746,7 @@ namespace SOLLAVO.Core.Api.Controllers
                     {
                         result = contextLocal.HttpContext.Request.Query["usemode"].ToString();
                     }
-                    else if (!string.IsNullOrEmpty((string)contextLocal.HttpContext.Request.Form["usemode"]))
+                    else if (contextLocal.HttpContext.Request.HasFormContentType && !string.IsNullOrEmpty((string)contextLocal.HttpContext.Request.Form["usemode"]))
                     {
                         result = (string)contextLocal.HttpContext.Request.Form["usemode"];
                     }
@@ -797,7 +796,7 @@ namespace SOLLAVO.Core.Api.Controllers
                     {
                         result = contextLocal.HttpContext.Request.Query["overrideModule"].ToString();
                     }
-                    else if (!string.IsNullOrEmpty((string)contextLocal.HttpContext.Request.Form["overrideModule"]))
+                    else if (contextLocal.HttpContext.Request.HasFormContentType && !string.IsNullOrEmpty((string)contextLocal.HttpContext.Request.Form["overrideModule"]))
                     {
                         result = (string)contextLocal.HttpContext.Request.Form["overrideModule"];
                     }

@@ -466,10 +466,15 @@ namespace SOLLAVO.Core.Api.Controllers
                             contextReq.User = user;
                             HttpContext.Items["user"] = contextReq.User;
                             HttpContext.Items["company"] = contextReq.Company;
+
+                            if (!new Permissions().IsAllowed(user, data.AppKey, null, data.MethodName, contextReq))
+                            {
+                                return Json(new { status = "error", message = "not-allowed-in-company" });
+                            }
                         }
 
                         var methodExec = GetType().InvokeMember(data.MethodName, 
-                                    BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, 
+                                    BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly, 
                                     null, this, new object[] { data, contextReq });
 
                         return (ActionResult)methodExec;

@@ -41,9 +41,9 @@ namespace SOLLAVO.Core.Api.Controllers
             // the first one wins.
             var modulesDomain = domainListApp.FirstOrDefault(p => p.DomainApp == host);
 
-            if (modulesDomain != null)
+            // A matched module with no home path answers as any other host.
+            if (modulesDomain != null && !string.IsNullOrEmpty(modulesDomain.HomeAppPath))
             {
-                // A matched module with no home path redirects to an empty location.
                 return Redirect(modulesDomain.HomeAppPath ?? "");
             }
             

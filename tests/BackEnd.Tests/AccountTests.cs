@@ -31,8 +31,10 @@ namespace BackEnd.Tests
         public async Task RegisterCreatesTheUserWithAHashedPasswordAndSplitName()
         {
             var answer = await app.Register("New@X.com");
+            var withoutCompany = await app.Post("/Auth/Register", new { Email = "solo@x.com", Password = "secret1" });
 
             Assert.Equal("success", (string)answer["status"]);
+            Assert.Equal("success", (string)withoutCompany["status"]);
             Assert.Equal("new@x.com", (string)answer["data"]["Email"]);
             Assert.Equal("Ana", (string)answer["data"]["FirstName"]);
             Assert.Equal("Lopez", (string)answer["data"]["LastName"]);
@@ -40,12 +42,15 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public async Task RegisterRefusesATakenOrEmptyEmail()
+        public async Task RegisterRefusesATakenOrEmptyEmailAndHidesTheDetailOfAnException()
         {
             await app.Register("taken@x.com");
+            var broken = await app.Post("/Auth/Register", new { Email = "broken@x.com", Password = "secret1", IdCompany = "x" });
 
             Assert.Equal("email-not-available", (string)(await app.Register("TAKEN@x.com"))["message"]);
             Assert.Equal("email-or-password-is-empty", (string)(await app.Register("", ""))["message"]);
+            Assert.Equal("exception", (string)broken["message"]);
+            Assert.Null(broken["description"]);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
+using FirebaseAdmin;
 using FirebaseAdmin.Auth;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,26 +14,38 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// FirebaseAuth on, with a new service-account key and web API key for app "fbapp", against the
-    /// Auth emulator that FIREBASE_AUTH_EMULATOR_HOST names.
+    /// FirebaseAuth on, with a new service-account key and web API key for app "fbapp" (project
+    /// demo-backend) and app "fbapp2" (project demo-other), against the Auth emulator that
+    /// FIREBASE_AUTH_EMULATOR_HOST names.
     /// </summary>
     public class FirebaseFactory : AppFactory
     {
         public FirebaseFactory()
         {
             FirebaseAuth = true;
-            var keys = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", "fbapp")).FullName;
-            File.WriteAllText(Path.Combine(keys, "firebase_api_key.txt"), "test-api-key");
-            File.WriteAllText(Path.Combine(keys, "firebase_admin_sdk.json"), JsonConvert.SerializeObject(new
+            foreach (var (appKey, project) in new[] { ("fbapp", "demo-backend"), ("fbapp2", "demo-other") })
             {
-                type = "service_account",
-                project_id = "demo-backend",
-                private_key_id = "test-key",
-                private_key = RSA.Create(2048).ExportPkcs8PrivateKeyPem(),
-                client_email = "tests@demo-backend.iam.gserviceaccount.com",
-                client_id = "1",
-                token_uri = "https://oauth2.googleapis.com/token"
-            }));
+                var keys = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", appKey)).FullName;
+                File.WriteAllText(Path.Combine(keys, "firebase_api_key.txt"), "test-api-key");
+                File.WriteAllText(Path.Combine(keys, "firebase_admin_sdk.json"), JsonConvert.SerializeObject(new
+                {
+                    type = "service_account",
+                    project_id = project,
+                    private_key_id = "test-key",
+                    private_key = RSA.Create(2048).ExportPkcs8PrivateKeyPem(),
+                    client_email = "tests@" + project + ".iam.gserviceaccount.com",
+                    client_id = "1",
+                    token_uri = "https://oauth2.googleapis.com/token"
+                }));
+            }
+        }
+
+        /// <summary>
+        /// The Firebase Auth of the app that the program made for this app key.
+        /// </summary>
+        public static FirebaseAuth AuthOf(string appKey)
+        {
+            return FirebaseAdmin.Auth.FirebaseAuth.GetAuth(FirebaseApp.GetInstance(appKey));
         }
 
         /// <summary>
@@ -87,6 +100,8 @@ namespace BackEnd.Tests
             Assert.Equal("token-provider", (string)(await LoginWithProvider("guarded@x.com", "g-2", null, uid, false))["message"]);
             Assert.Equal("token-provider", (string)(await LoginWithProvider("guarded@x.com", "g-2", otherToken, uid, false))["message"]);
             Assert.Equal("user-not-found", (string)(await LoginWithProvider("nobody@x.com", "g-3", token, uid, false))["message"]);
+            await LoginWithProvider("unlinked@x.com", "g-4", null, null, true);
+            Assert.Equal("token-provider", (string)(await LoginWithProvider("guarded@x.com", "g-4", token, uid, false))["message"]);
         }
 
         [Fact]
@@ -99,11 +114,24 @@ namespace BackEnd.Tests
             var second = (await app.Post("/Auth/Login", login))["data"];
 
             var uid = (string)first["FirebaseID"];
-            Assert.Equal(uid, (await FirebaseAuth.DefaultInstance.VerifyIdTokenAsync((string)first["Token"])).Uid);
+            Assert.Equal(uid, (await FirebaseFactory.AuthOf("fbapp").VerifyIdTokenAsync((string)first["Token"])).Uid);
             Assert.False(string.IsNullOrEmpty((string)first["CustomToken"]));
             Assert.Equal(uid, secUsersBR.Instance.GetBy(p => p.Email == "fire@x.com")[0].UIDFirebase);
             Assert.Equal(uid, (string)second["FirebaseID"]);
-            Assert.Equal(uid, (await FirebaseAuth.DefaultInstance.VerifyIdTokenAsync((string)second["Token"])).Uid);
+            Assert.Equal(uid, (await FirebaseFactory.AuthOf("fbapp").VerifyIdTokenAsync((string)second["Token"])).Uid);
+        }
+
+        [Fact]
+        public async Task LoginWithFirebaseOnKeepsEachAppsOwnProject()
+        {
+            await app.Register("one@x.com", "secret1", "fbapp");
+            await app.Register("two@x.com", "secret1", "fbapp2");
+
+            await app.Post("/Auth/Login", new { Username = "one@x.com", Password = "secret1", AppKey = "fbapp" });
+            var second = (await app.Post("/Auth/Login", new { Username = "two@x.com", Password = "secret1", AppKey = "fbapp2" }))["data"];
+
+            Assert.Equal((string)second["FirebaseID"], (await FirebaseFactory.AuthOf("fbapp2").GetUserByEmailAsync("two@x.com")).Uid);
+            await Assert.ThrowsAsync<FirebaseAuthException>(() => FirebaseFactory.AuthOf("fbapp").GetUserByEmailAsync("two@x.com"));
         }
     }
 }

@@ -43,7 +43,7 @@ namespace BackEnd.Tests
             Assert.Equal("{\"status\":\"success\"}", await Call("Create", body));
             Assert.Equal("", await Call("Update", body));
             Assert.Equal("", await Call("Delete", new { Token = token, CompanyId = company, ItemKeys = new[] { "1" } }));
-            Assert.Contains("MissingMethodException", await Call("CustomMethod", new { Token = token, CompanyId = company, MethodName = "Nothing" }));
+            Assert.Contains("MissingMethodException", await Call("CustomMethod", new { Token = token, CompanyId = company, AppKey = "inv", MethodName = "AcceptedAtRoute" }));
         }
 
         [Fact]
@@ -72,6 +72,7 @@ namespace BackEnd.Tests
             Assert.Contains("companyid-not-defined", await Call("Get", new { Token = token, AppKey = "inv" }));
             Assert.Contains("not-allowed-in-company", await Call("GetModel", new { Token = token, CompanyId = stranger, AppKey = "inv" }));
             Assert.Contains("not-allowed-in-company", await Call("Get", new { Token = token, CompanyId = company, AppKey = "other" }));
+            Assert.Contains("not-allowed-in-company", await Call("CustomMethod", new { Token = token, CompanyId = stranger, AppKey = "inv", MethodName = "Nothing" }));
         }
 
         [Fact]

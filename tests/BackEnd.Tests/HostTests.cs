@@ -5,6 +5,8 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using SOLLAVO.Core.Cache;
+using SOLLAVO.Core.DAL;
+using SOLLAVO.Core.Security.BusinessObjects;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -31,12 +33,18 @@ namespace BackEnd.Tests
         public async Task HomeRedirectsTheHostOfAModuleElseAnswersOk()
         {
             app.AddModuleWithRoles(Guid.Empty, "shop", "shop.example");
+            using (var db = new DataContext())
+            {
+                db.Add(new secModule() { GuidModule = Guid.NewGuid(), ModuleKey = "nohome", IsAllowed = true, DomainApp = "nohome.example" });
+                db.SaveChanges();
+            }
             Caching.SetToGlobal(null, "domains-app");
 
             var plain = await app.Client.GetAsync("http://localhost/");
             var module = await app.Client.GetAsync("http://shop.example/");
 
             Assert.Equal("ok", await plain.Content.ReadAsStringAsync());
+            Assert.Equal("ok", await app.Client.GetStringAsync("http://nohome.example/"));
             Assert.Equal(HttpStatusCode.Redirect, module.StatusCode);
             Assert.Equal("/shop/home", module.Headers.Location.ToString());
         }

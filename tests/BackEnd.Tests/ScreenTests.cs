@@ -28,7 +28,7 @@ namespace BackEnd.Tests
     {
         public ItemsController(string query)
         {
-            ControllerContext = new ControllerContext() { HttpContext = new DefaultHttpContext() };
+            ControllerContext = new ControllerContext() { HttpContext = new DefaultHttpContext(), RouteData = new Microsoft.AspNetCore.Routing.RouteData() };
             ControllerContext.HttpContext.Request.QueryString = new QueryString(query);
             IsRESTRequest = true;
         }
@@ -53,8 +53,16 @@ namespace BackEnd.Tests
         public PropertyDefinition Copy(PropertyDefinition property, string usemode, string query) => GetCopyProperty(property, usemode, query);
     }
 
-    public class ScreenTests
+    public class ScreenTests : IClassFixture<AppFactory>
     {
+        /// <summary>
+        /// A controller reads the store, as in a request, so the program runs beside it.
+        /// </summary>
+        public ScreenTests(AppFactory app)
+        {
+            app.StartServer();
+        }
+
         [Fact]
         public void SmartJsonSerializeWritesOnlyVisibleFieldsAndId()
         {
