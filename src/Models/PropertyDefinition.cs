@@ -177,7 +177,7 @@ namespace SOLLAVO.Core.Api.Models
         /// <summary>
         /// Permite asignar el nombre de un partial que se debe empaquetar con el mensaje que se retorna con este definition indicado en UIPropertyPartialSetName
         /// </summary>
-        public string PartialViewName { get { return _PartialViewName; } set { _PartialViewName = value; if (_PartialViewName != null) { _TypeNameBack = TypeName; TypeName = "Include"; } else TypeName = _TypeNameBack; } }
+        public string PartialViewName { get { return _PartialViewName; } set { _PartialViewName = value; if (_PartialViewName != null) { if (TypeName != "Include") _TypeNameBack = TypeName; TypeName = "Include"; } else TypeName = _TypeNameBack; } }
         private bool _PreventPopup;
 
         /// <summary>

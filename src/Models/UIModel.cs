@@ -298,8 +298,10 @@ namespace SOLLAVO.Core.Api.Models
             }
             set
             {
+                // The use mode is added to the links once, when propagation is first turned on.
+                var propagate = value && !_PropagateUseMode;
                 _PropagateUseMode = value;
-                foreach (var property in this.Properties.Where(p => p.IsNavigationPropertyMany))
+                foreach (var property in this.Properties.Where(p => propagate && p.IsNavigationPropertyMany))
                 {
                     property.Link += "&usemode=" + this.UseMode;
                 }
@@ -489,10 +491,6 @@ namespace SOLLAVO.Core.Api.Models
         public List<UIPermission> Permissions { get; set; }
         public string ControllerName { get; set; }
 
-        /// <summary>
-        /// Unlike the other SetListOrder overloads, this one sets the form order, not the list
-        /// order.
-        /// </summary>
         public void SetOrder(string propertyName)
         {
             SetOrder(propertyName, null, null);
@@ -503,7 +501,7 @@ namespace SOLLAVO.Core.Api.Models
         }
         public void SetListOrder(string propertyName)
         {
-            SetOrder(propertyName, null, null);
+            SetListOrder(propertyName, null, null);
         }
         public void SetListOrder(string propertyName, string labelText)
         {

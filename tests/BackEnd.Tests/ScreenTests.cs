@@ -133,9 +133,10 @@ namespace BackEnd.Tests
             model.SetListOrder("A", 30);
             model.ContextType = UIModelContextTypes.EditForm;
             model.SetListOrder("B", 40);
+            model.SetListOrder("C");
 
             Assert.Equal(new int?[] { 2, 3, null }, model.Properties.Select(p => p.Order));
-            Assert.Equal(new int?[] { 3, 4, 2 }, model.Properties.Select(p => p.ListOrder));
+            Assert.Equal(new int?[] { 3, 4, 5 }, model.Properties.Select(p => p.ListOrder));
             Assert.Equal(new int?[] { 30, null, 20 }, model.Properties.Select(p => p.MaxLengthInList));
             Assert.All(model.Properties, p => Assert.False(p.IsHidden));
             Assert.True(model.IsMultiColumn);
