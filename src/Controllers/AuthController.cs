@@ -61,6 +61,25 @@ namespace SOLLAVO.Core.Api.Controllers
         /// </summary>
         private static readonly object firebaseAppsLock = new object();
 
+        /// <summary>
+        /// The Firebase Auth of the app key's own Firebase app, made on first use from
+        /// keys/&lt;appKey&gt;/firebase_admin_sdk.json.
+        /// </summary>
+        private static FirebaseAuth GetFirebaseAuth(string appKey)
+        {
+            lock (firebaseAppsLock)
+            {
+                var crendentials = FirebaseApp.GetInstance(appKey);
+                if (crendentials == null)
+                {
+                    string pathServiceAccount = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", appKey, "firebase_admin_sdk.json");
+                    var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
+                    crendentials = FirebaseApp.Create(options, appKey);
+                }
+                return FirebaseAuth.GetAuth(crendentials);
+            }
+        }
+
         public AuthController()
         {
             brUser = new secUsersBR(true);
@@ -156,19 +175,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                             if (Caching.GetFromGlobal("firebase-auth") as bool? == true)
                             {
-                                string pathServiceAccount = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", data.AppKey, "firebase_admin_sdk.json");
-                                FirebaseApp crendentials;
-                                lock (firebaseAppsLock)
-                                {
-                                    crendentials = FirebaseApp.GetInstance(data.AppKey);
-                                    if (crendentials == null)
-                                    {
-                                        var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
-                                        crendentials = FirebaseApp.Create(options, data.AppKey);
-                                    }
-                                }
-
-                                var authFirebase = FirebaseAuth.GetAuth(crendentials);
+                                var authFirebase = GetFirebaseAuth(data.AppKey);
 
                                 if (result.FirebaseID == null)
                                 {
@@ -392,19 +399,7 @@ namespace SOLLAVO.Core.Api.Controllers
                     {
                         try
                         {
-                            string pathServiceAccount = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", data.AppKey, "firebase_admin_sdk.json");
-                            FirebaseApp crendentials;
-                            lock (firebaseAppsLock)
-                            {
-                                crendentials = FirebaseApp.GetInstance(data.AppKey);
-                                if (crendentials == null)
-                                {
-                                    var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
-                                    crendentials = FirebaseApp.Create(options, data.AppKey);
-                                }
-                            }
-
-                            var authFirebase = FirebaseAuth.GetAuth(crendentials);
+                            var authFirebase = GetFirebaseAuth(data.AppKey);
                             var decodedToken = authFirebase.VerifyIdTokenAsync(data.ProviderToken).Result;
                             if (decodedToken != null && decodedToken.Uid == data.FirebaseID
                                 && (userProvider == null || decodedToken.Uid == (string.IsNullOrEmpty(userProvider.UIDFirebase) ? user.UIDFirebase : userProvider.UIDFirebase)))
@@ -554,19 +549,7 @@ namespace SOLLAVO.Core.Api.Controllers
                 {
                     try
                     {
-                        string pathServiceAccount = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", data.AppKey, "firebase_admin_sdk.json");
-                        FirebaseApp crendentials;
-                        lock (firebaseAppsLock)
-                        {
-                            crendentials = FirebaseApp.GetInstance(data.AppKey);
-                            if (crendentials == null)
-                            {
-                                var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
-                                crendentials = FirebaseApp.Create(options, data.AppKey);
-                            }
-                        }
-
-                        var authFirebase = FirebaseAuth.GetAuth(crendentials);
+                        var authFirebase = GetFirebaseAuth(data.AppKey);
                         var decodedToken = authFirebase.VerifyIdTokenAsync(data.ProviderToken).Result;
                         if (decodedToken != null && decodedToken.Uid == data.FirebaseID)
                         {
