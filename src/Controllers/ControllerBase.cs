@@ -2,971 +2,877 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text;
-using System.Text.Json;
+using System.Threading;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.Primitives;
+using Newtonsoft.Json;
 using SOLLAVO.Core.Api.Models;
 using SOLLAVO.Core.Common.Entities;
-using SOLLAVO.Core.DAL;
+using SOLLAVO.Core.Common.Entities.Metadata;
 using SOLLAVO.Core.Entities;
+using SOLLAVO.Core.Entities.Metadata;
 using SOLLAVO.Core.My;
-using SOLLAVO.Core.Security.BR;
 using SOLLAVO.Core.Security.BusinessObjects;
-using SOLLAVO.Core.Web;
-using SOLLAVO.Core.Security;
-using Formatting = Newtonsoft.Json.Formatting;
-using System.Web;
-using SOLLAVO.Core.Api;
-using Newtonsoft.Json;
 
-
-namespace SOLLAVO.Core.Api.Controllers 
+namespace SOLLAVO.Core.Api.Controllers
 {
-    [ApiController]
-    public abstract class ControllerBase<TModel> : ControllerBase where TModel : class
+    /// <summary>
+    /// Clase abstracta base para los controladores del api
+    /// </summary>
+    public abstract class ControllerBase : Microsoft.AspNetCore.Mvc.ControllerBase
     {
 
-        [HttpPost]
-        [Route("[action]")]
-        public ActionResult GetModel(ApiWrapper data)
+        /// <summary>
+        /// Obtiene o establece modo de uso de la url en su defecto <see cref="SOLLAVO.Core.My.ContextRequest.UseMode"/>
+        /// </summary>
+        protected string UseMode = null;
+
+        /// <summary>
+        /// Obtiene o establece app sobrescrita por la url en su defecto <see cref="SOLLAVO.Core.My.ContextRequest.OverrideApp"/>
+        /// </summary>
+        private string overrideModule = null;
+
+        /// <summary>
+        /// Construye el objeto resultado a partir de un objecto generico
+        /// </summary>
+        /// <param name="data">Objeto generico que sera convertido a json</param>
+        /// <returns>Retorna objeto de respuesta <see cref="Microsoft.AspNetCore.Mvc.ActionResult"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected Microsoft.AspNetCore.Mvc.ActionResult Json(object data)
         {
-            
-            var isAllowed = OnAuthorizationBase(new AuthorizationEventArgs() { Request = this.Request, Wrapper = data });
-            var allow = isAllowed.HasValue ? isAllowed.Value : false;
-            IsRESTRequest = true;
 
-            SOLLAVO.Core.Security.BusinessObjects.secUser user = null;
-            string message = null;
+            var resultJson = JsonConvert.SerializeObject(data);
+            return Content(resultJson, "application/json");
+        }
 
-            if (!allow) 
+        /// <summary>
+        /// Construye respuesta a cliente con nuevo formato Estandar api wrapper response retorna siempre un objeto Json con las propiedades { status (ok/error), reason (Acción realizada ej: create, error), message (Mensaje de error server o mensaje operación exitosa) y data (objeto que retorna ej. form)}
+        /// </summary>
+        /// <param name="status">Status operación puede ser  ok o error</param>
+        /// <param name="reason">Razón operación</param>
+        /// <param name="message">Mensaje que retorna el servidor en caso de un error</param>
+        /// <param name="data">Datos de respuesta para el cliente</param>
+        /// <returns>Retorna objeto de respuesta <see cref="Microsoft.AspNetCore.Mvc.ActionResult"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected Microsoft.AspNetCore.Mvc.ActionResult ResolveApiResponse(string status, string reason, string message, object data)
+        {
+            // An ApiWrapperResponse left in HttpContext.Items under "api-response" replaces the
+            // status, reason, message and data arguments entirely.
+            var responseWrapped = HttpContext.Items["api-response"];            
+
+            String output = null;
+            StringValues rokValue;
+
+            // When a non-empty "rok" query value is present, the call answers only "ok" and
+            // ignores every argument and any wrapped response.
+            if (Request != null && Request.Query.TryGetValue("rok", out rokValue) && !String.IsNullOrEmpty(rokValue.ToString())) // Devolverá texto "ok" plano solo si existe querystring
             {
-                user = this.GetUserAuthorized(data, message);
-            }
+                // "resultFormat=json" yields the JSON string "ok"; any other value goes through
+                // Content, where "format=json" can still serialize it.
+                var resultFormatValue = Request.Query["resultFormat"];
 
-            if (allow || user != null)
-            {
-                var resultError = new StringBuilder();
-
-                if (!allow) 
+                // Inyección mediante querystring por url
+                if (resultFormatValue.ToString() == "json")
                 {
-                    resultError.Append("GuidUser:" + user.GuidUser.ToString());
-                    resultError.Append("|GuidCompany:" + data.CompanyId);
-                    
-                }
-                if (allow || !string.IsNullOrEmpty(data.CompanyId))
-                { 
-                    try
-                    { 
-                        secCompany company = null;
-
-                        var contextReq = GetContextRequest();
-
-                        if (string.IsNullOrEmpty(data.AppKey))
-                        {
-                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
-                        }
-
-                        if (!string.IsNullOrEmpty(data.AppKey))
-                        {
-                            contextReq.Module = Cache.Caching.SystemObjects.GetModuleByKey(data.AppKey); 
-                        }
-
-                        
-                        if (!allow)
-                        {
-                            contextReq.User = user;
-
-                            Guid guidCompany = Guid.Parse(data.CompanyId);
-
-                            contextReq.Company = new secCompany();
-                            company = Cache.Caching.SystemObjects.GetCompany(data.CompanyId, contextReq);
-                            
-                            contextReq.CurrentContext.User = user;
-                            contextReq.CurrentContext.Company = company;
-                            contextReq.Company = company; 
-                        }
-                        else 
-                        {
-                            Guid? guidCompany = null;
-                            if (!string.IsNullOrEmpty(data.CompanyId))
-                            {
-                                guidCompany = Guid.Parse(data.CompanyId);
-                            }
-
-                            if (guidCompany != null)
-                            {
- 
-                                contextReq.User = new secUser();
-
-                                company = Cache.Caching.SystemObjects.GetCompany(data.CompanyId, contextReq);
-                                
-                                contextReq.CurrentContext.User = new secUser();
-                                contextReq.CurrentContext.Company = company;
-                                contextReq.Company = company;
-                            }
-                        }
-
-                        contextReq.OverrideApp = data.OverrideAppNameKey;
-                        contextReq.IsApiRequest = true;
-                        HttpContext.Items["user"] = contextReq.User;
-                        HttpContext.Items["company"] = contextReq.Company;
-                        
-                        var p = new Permissions();
-                        object lallowed = null;
-                        var allowed = false;
-
-                        if (!allow)
-                        {
-                            var keyPermissions = "allowed" + user.GuidUser.ToString() + "_" + company.GuidCompany.ToString() + "_" + data.AppKey;
-                            lallowed = Cache.Caching.GetFromGlobal(keyPermissions);
-
-                            if (lallowed == null)
-                            {
-                                allowed = p.IsAllowed(user, data.AppKey, null, "r", contextReq);
-                                Cache.Caching.SetToGlobal(allowed, keyPermissions);
-                            }
-                            else
-                            {
-                                allowed = (bool) lallowed;
-                            }
-                        }
-
-
-                        if (allow || allowed)
-                        {
-                            var uiModel = new UIModel<TModel>();
-                            uiModel = GetContextModel(UIModelContextTypes.DisplayForm, default(TModel));
-                            return ResolveApiResponse("success", "", "", uiModel);
-                        }
-                        else
-                        {
-                            EventLog.Error(resultError.ToString(), contextReq);
-                            return Json(new { status = "error", message = "not-allowed-in-company",  info = resultError.ToString()});
-                        }
-                    }
-                    catch(Exception ex)
-                    {
-                        return Json(new { status = "error", message = "exception",  info = ex.ToString()});
-                    }
-                }
-                else
-                {
-                    return Json(new { status = "error", message = "companyid-not-defined" });
-                }
-            }
-            else
-            {
-                return Json(new { status = "error", info = message, message = "credentials-or-token-not-valid" });
-            }
-        }       
-
-        [HttpPost]
-        [Route("[action]")]
-        protected ActionResult ExistsModelChanges(ApiWrapper data)
-        {
-            
-            return ResolveApiResponse("success", "", "", true);
-
-            
-        }
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiGetByCount(string query, ContextRequest contextRequest)
-        {
-            return Content("0");
-        }
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiGetByCount(string query)
-        {
-            return Content("0");
-        }
-        
-
-
-        [HttpPost]
-        [Route("[action]")]
-        public ActionResult GetCount(ApiWrapper data)
-        {
-            
-            var isAllowed = OnAuthorizationBase(new AuthorizationEventArgs() { Request = this.Request, Wrapper = data });
-            var allow = isAllowed.HasValue ? isAllowed.Value : false;
-            IsRESTRequest = true;
-            HttpContext.Items["IsApiRequest"] = true;
-
-            secUsersBR usBR = new secUsersBR(true);
-            SOLLAVO.Core.Security.BusinessObjects.secUser user = null;
-            var message = "";
-            {
-                user = GetUserAuthorized(data, message);
-            }
-
-            if (allow || user != null)
-            {   
-                
-                if (!string.IsNullOrEmpty(data.CompanyId))
-                { 
-                    try
-                    { 
-                        IsRESTRequest = true;
-   
-                        Guid guidCompany = Guid.Parse(data.CompanyId);
-                        var contextReq = GetContextRequest();
-                        contextReq.IsApiRequest = true;
-
-                        if (string.IsNullOrEmpty(data.AppKey))
-                        {
-                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
-                        }
-
-                        if (!string.IsNullOrEmpty(data.AppKey))
-                        {
-                            contextReq.Module = Cache.Caching.SystemObjects.GetModuleByKey(data.AppKey); 
-                        }
-                         
-                        contextReq.User = user;
-                        contextReq.ApiWrapper = data;
-                        
-                        secCompany company = Cache.Caching.SystemObjects.GetCompany(data.CompanyId, contextReq);
-                        
-                        contextReq.FreeText = data.FreeText;
-                        contextReq.OverrideApp = data.OverrideAppNameKey;
-                        contextReq.Company = company;
-                        contextReq.UseMode = data.Usemode;
-                        HttpContext.Items["user"] = contextReq.User;
-                        HttpContext.Items["company"] = contextReq.Company;
-
-                        if (data.QueryFilter == null)
-                        {
-                            data.QueryFilter = "";
-                        }
-
-                        
-                        ContextRequest = contextReq;
-
-                        return ApiGetByCount(data.QueryFilter, contextReq);
-                    }
-                    catch(Exception ex)
-                    {
-                        return Json(ex.ToString());
-                    }
-                }
-            }
-            if (Request.Query["v"].ToString() == "2")
-            {
-                return ResolveApiResponse("error", "not-authorized", message, null);
-            }
-            else
-            {
-                return Json("Not authorized");
-            }
-        }  
-        
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiCreateGen(ApiWrapperCreate<TModel> wrap, ContextRequest contextRequest)
-        {
-            return Content("");
-        }
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiCreateBulkGen(ApiWrapperCreate<TModel> wrap, ContextRequest contextRequest)
-        {
-            return Content("");
-        }
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiUpdateGen(List<TModel> model, ContextRequest contextRequest)
-        {
-            return Content("");
-        }
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiDeleteGen(List<TModel> model, ContextRequest contextRequest)
-        {
-            return Content("");
-        }
-
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiGetByJson(string filter, int? pageSize, int? page, string orderBy, string orderDir, object[] extraParams)
-        {
-            return Content("");
-        }
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiGetByJson(string filter, int? pageSize, int? page, string orderBy, string orderDir, ContextRequest contextRequest, object[] extraParams)
-        {
-            return Content("");
-        }
-        
-        protected virtual bool? OnAuthorizationBase(AuthorizationEventArgs e)
-        { 
-            return default(bool?);
-        }
-        
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiCustomMethod(ApiWrapper wrap, ContextRequest contextRequest)
-        {
-            return Content("");
-        }
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiGetByKeyJson(string id)
-        {
-            return Content("");
-        }
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual ActionResult ApiGetByKeyJson(string id, ContextRequest contextRequest)
-        {
-            return Content("");
-        }
-        
-
-
-        [HttpPost]
-        [Route("[action]")]
-        public ActionResult Create(ApiWrapperCreate<TModel> data)
-        {
-            Microsoft.AspNetCore.Http.HttpRequest req = this.ControllerContext.HttpContext.Request;
-            var allow = false;
-
-            allow = OnAuthorizationBase(new AuthorizationEventArgs() { Request = req, Wrapper = data }).HasValue ? 
-                OnAuthorizationBase(new AuthorizationEventArgs() { Request = req, Wrapper = data }).Value : false ;
-
-            IsRESTRequest = true;
-            HttpContext.Items["IsApiRequest"] = true;
-            string message = null;
-            SOLLAVO.Core.Security.BusinessObjects.secUser user = GetUserAuthorized(data, message);
-            secUsersBR usBR = new secUsersBR(true);
-
-            if (allow || user != null)
-            {
-                var resultError = new StringBuilder();
-                if (!allow)
-                {
-                    resultError.Append("GuidUser:" + user.GuidUser.ToString());
-                    resultError.Append("|GuidCompany:" + data.CompanyId);
-                    resultError.Append("|Token:" + data.Token);
-                }
-                
-                try
-                {
-                    IsRESTRequest = true;
-                            
-                    secCompany company = null;
-                    var contextReq = GetContextRequest();
-                            
-                    if (string.IsNullOrEmpty(data.AppKey))
-                    {
-                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area"); ;
-                    }
-                    
-                    if (!string.IsNullOrEmpty(data.AppKey))
-                    {
-                        contextReq.Module = Cache.Caching.SystemObjects.GetModuleByKey(data.AppKey);   
-                    }
-                            
-                    contextReq.User = user;
-                            
-                    if (data.CompanyId != null)
-                    {
-                        company = Cache.Caching.SystemObjects.GetCompany(data.CompanyId, contextReq);
-                    }
-                 
-                    contextReq.ApiWrapper = data;                                
-                    contextReq.OverrideApp = data.OverrideAppNameKey;
-                    contextReq.UseMode = data.Usemode;
-                    contextReq.Company = company;
-
-                    contextReq.IsApiRequest = true;
-                    HttpContext.Items["user"] = contextReq.User;
-                    HttpContext.Items["company"] = contextReq.Company;
-                    HttpContext.Items["IsApiRequest"] = true;
-                    
-                    if (data.Item != null)
-                    {
-                        return ApiCreateGen(data, contextReq);
-                    }
-                    else
-                    {
-                        var res = ApiCreateBulkGen(data, contextReq);
-                        object oresponse = HttpContext.Items["api-response"];
-                        
-                        if (oresponse != null)
-                        {
-                            
-                            var apiResponse = (ApiWrapperResponse)oresponse;
-                            HttpContext.Items["api-response"] = null;
-
-                            return Json(apiResponse);
-                        }
-                        
-                        return Json(new { status = "success" });
-                    }
-                }
-                catch(Exception ex)
-                {
-                    return ResolveApiResponse("error", "exception", ex.ToString(), null);
-                }
-            }
-            else
-            {
-                return ResolveApiResponse("error", "not-authorized", message, null);
-            }
-        }
-
-        [HttpPost]
-        [Route("[action]")]
-        public ActionResult CustomMethod(ApiWrapper<TModel> data)
-        { 
-            var isAllowed = OnAuthorizationBase(new AuthorizationEventArgs() { Request = Request, Wrapper = data });
-            var allow = isAllowed.HasValue ? isAllowed.Value : false;
-
-            IsRESTRequest = true;
-            secUsersBR usBR = new secUsersBR(true);
-            SOLLAVO.Core.Security.BusinessObjects.secUser user = null;
-            string message = null;
-            
-            if (!allow) 
-            {
-                user = GetUserAuthorized(data, message);
-            }
-
-            if (allow || user != null)
-            {   
-                if (allow || !string.IsNullOrEmpty(data.CompanyId))
-                { 
-                    try
-                    {
-
-                        secCompany company = null;
-                        var contextReq = GetContextRequest();
-
-                        contextReq.FreeText = data.FreeText;
-
-                        if (string.IsNullOrEmpty(data.AppKey))
-                        {
-                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
-                        }
-                        
-                        if (!string.IsNullOrEmpty(data.AppKey))
-                        {
-                            contextReq.Module = Cache.Caching.SystemObjects.GetModuleByKey(data.AppKey); 
-                        }
-
-                        if (!allow)
-                        {
-                            Guid guidCompany = Guid.Parse(data.CompanyId);
-                            company = secCompaniesBR.Instance.GetBy(p => p.GuidCompany == guidCompany).FirstOrDefault();
-                            
-                            contextReq.Company = company;
-                            contextReq.User = user;
-                            HttpContext.Items["user"] = contextReq.User;
-                            HttpContext.Items["company"] = contextReq.Company;
-
-                            if (!new Permissions().IsAllowed(user, data.AppKey, null, data.MethodName, contextReq))
-                            {
-                                return Json(new { status = "error", message = "not-allowed-in-company" });
-                            }
-                        }
-
-                        var methodExec = GetType().InvokeMember(data.MethodName, 
-                                    BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly, 
-                                    null, this, new object[] { data, contextReq });
-
-                        return (ActionResult)methodExec;
-                    }
-                    catch(Exception ex)
-                    {
-                        return Content(ex.ToString());
-                    }
+                    return Json("ok");
                 }
 
-            }
-            return ResolveApiResponse("error", "not-authorized", message, null);
+                return Content("ok");
 
-        }
-
-        [HttpPost]
-        [Route("[action]")]
-        public ActionResult Get([FromBody]ApiWrapper<TModel> data)
-        {
-            Microsoft.AspNetCore.Http.HttpRequest req = ControllerContext.HttpContext.Request;
-
-            var isAllowed = OnAuthorizationBase(new AuthorizationEventArgs() { Request = req, Wrapper = data });
-            var allow = isAllowed.HasValue ? isAllowed.Value : false;
-            IsRESTRequest = true;
-
-            HttpContext.Items["IsApiRequest"] = true;
-
-            string message = null;
-            SOLLAVO.Core.Security.BusinessObjects.secUser user = GetUserAuthorized(data, message);
-
-            if (allow || user != null)
-            {   
-                var resultError = new StringBuilder();
-
-                if (!allow)
-                {
-                    resultError.Append("GuidUser:" + user.GuidUser.ToString());
-                    resultError.Append("|GuidCompany:" + data.CompanyId);
-                }
-
-                if (allow || !string.IsNullOrEmpty(data.CompanyId))
-                {   
-                    try
-                    {
-            
-                        secCompany company = null;
-                        var contextReq = GetContextRequest();
-                        contextReq.ApiWrapper = data;
-                        contextReq.FreeText = data.FreeText;
-                        contextReq.UseMode = data.Usemode;
-                        contextReq.OverrideApp = data.OverrideAppNameKey;
-
-                        if (string.IsNullOrEmpty(data.AppKey))
-                        {
-                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
-                        }
-                        
-                        if (!string.IsNullOrEmpty(data.AppKey))
-                        {
-                            contextReq.Module = Cache.Caching.SystemObjects.GetModuleByKey(data.AppKey); 
-                        }
-
-                        if (!allow)
-                        {
-                            contextReq.User = user;
-
-                            Guid guidCompany = Guid.Parse(data.CompanyId);
-                            company = Cache.Caching.SystemObjects.GetCompany(data.CompanyId, contextReq);
-                            contextReq.Company = company; 
-                            if (contextReq.CurrentContext == null)
-                            {
-                                contextReq.CurrentContext = new CurrentContextInfo();
-                            }
-                            contextReq.CurrentContext.User = user;
-                            contextReq.CurrentContext.Company = company;
-                        }
-                        else 
-                        {
-                            Guid? guidCompany = null;
-                            if (!string.IsNullOrEmpty(data.CompanyId))
-                            {
-                                guidCompany = Guid.Parse(data.CompanyId);
-                            }
-
-                            if (guidCompany != null)
-                            {
-
-                                contextReq.User = user != null ? user : new secUser();  
-
-                                company = Cache.Caching.SystemObjects.GetCompany(data.CompanyId, contextReq);
-                                
-                                
-                                if (contextReq.CurrentContext == null)
-                                {
-                                    contextReq.CurrentContext = new CurrentContextInfo();
-                                }
-                                contextReq.CurrentContext.User = user != null ? user : new secUser();
-                                contextReq.CurrentContext.Company = company;
-                                contextReq.Company = company;
-                                contextReq.OverrideApp = data.OverrideAppNameKey;
-                            }
-
-                        }
-                    
-                        HttpContext.Items["user"] = contextReq.User;
-                        HttpContext.Items["company"] = contextReq.Company;
-                        contextReq.IsApiRequest = true;
-                        
-                        ContextRequest = contextReq;
-
-                        var p = new Permissions();
-                        object lallowed = null;
-                        var allowed = false;
-
-                        if (!allow)
-                        {
-                            var keyPermissions = "allowed" + user.GuidUser.ToString() + "_" + company.GuidCompany.ToString() + "_" + data.AppKey;
-                            lallowed = Cache.Caching.GetFromGlobal(keyPermissions);
-
-                            if (lallowed == null)
-                            {
-                                allowed = p.IsAllowed(user, data.AppKey, null, "r", contextReq);
-                                Cache.Caching.SetToGlobal(allowed, keyPermissions);
-                            }
-                            else
-                            {
-                                allowed = (bool) lallowed;
-                            }
-                        }
-
-                        contextReq.CustomQuery = new Core.My.CustomQuery();
-
-                        if (allow || allowed)
-                        {
-                            
-                            if (!string.IsNullOrEmpty(data.Fields))
-                            {
-                                var splittedFields = data.Fields.Split(char.Parse(","));
-                                for (var i = 0; i < splittedFields.Length; i++)
-                                {
-                                    string prop = splittedFields[i];
-
-                                    if (prop != "Id")
-                                    {
-                                        if (!contextReq.CustomQuery.SpecificProperties.Exists(sp => sp == prop))
-                                        {
-                                            contextReq.CustomQuery.SpecificProperties.Add(prop);
-                                        }
-                                    }
-                                }
-                            }
-
-                            contextReq.CustomQuery.OrderBy = data.SortBy;
-                            contextReq.CustomQuery.IncludeDeleted = data.IncludeDeleted;
-
-                            if (data.ItemKey != null)
-                            {
-                                return ApiGetByKeyJson(data.ItemKey.ToString(), contextReq);
-                            }
-                            else
-                            {
-                                if (data.QueryFilter == null)
-                                {
-                                    data.QueryFilter = "";
-                                }
-                                return ApiGetByJson(data.QueryFilter, data.PageSize, data.Page, data.SortBy, data.SortDirection, contextReq, data.ExtraParams);
-                            }
-                             
-                        }
-                        else
-                        {
-                            EventLog.Error(resultError.ToString(), contextReq);
-                            return Json(new { status = "error", message = "not-allowed-in-company", info = resultError.ToString()});
-                        }
-                    }
-                    catch(Exception ex)
-                    {
-                        return Json(new { status = "error", message = "exception", info = ex.ToString()});
-                    }
-                }
-                else
-                {
-                    return Json(new { status = "error", message = "companyid-not-defined" });
-                }
-
-                
-                     
-            }
-            else
-            {
-                return Json(new { status="error", message = "credentials-or-token-not-valid", info = message});
-            }
-        }        
-
-        [HttpPost]
-        [Route("[action]")]
-        public ActionResult Delete([FromBody]ApiWrapper<TModel> data)
-        {
-            secUsersBR usBR = new secUsersBR(true);
-            string message = null;
-            SOLLAVO.Core.Security.BusinessObjects.secUser user = GetUserAuthorized(data, message);
-            
-            if (user != null && !string.IsNullOrEmpty(data.CompanyId))
-            {
-                try
-                {
-                    IsRESTRequest = true;
-   
-                    Guid guidCompany = Guid.Parse(data.CompanyId);
-                    var contextReq = GetContextRequest();
-
-                    if (string.IsNullOrEmpty(data.AppKey))
-                    {
-                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
-                    }
-
-                    if (!string.IsNullOrEmpty(data.AppKey))
-                    {
-                        contextReq.Module = Cache.Caching.SystemObjects.GetModuleByKey(data.AppKey); 
-                    }
-                
-                    contextReq.User = user;
-                    
-                    secCompany company = Cache.Caching.SystemObjects.GetCompany(data.CompanyId, contextReq);
-                    contextReq.ApiWrapper = data;
-                    contextReq.Company = company;
-                                
-                    contextReq.OverrideApp = data.OverrideAppNameKey;
-
-                    if (data.ItemKeys != null && data.ItemKeys.Count > 0)
-                    {
-                        foreach (var k in data.ItemKeys)
-                        {
-   
-                            var model = Activator.CreateInstance<TModel>();
-    
-                            ((IMyModel)model).Id = k.ToString();
-
-                            data.Items.Add(model);
-                        }
-                    }
-
-                    if (data.Item != null && data.Items.Count == 0)
-                    {
-                        data.Items.Add(data.Item);
-                    }
-
-                    return ApiDeleteGen(data.Items, contextReq);
-                }
-                catch(Exception ex)
-                {
-                    return ResolveApiResponse("error", null, ex.ToString(), null);
-                }
-            }
-            else
-            {
-                return ResolveApiResponse("error", "not-authorized", message, null);
-            }
-        }
-
-        [HttpPost]
-        [Route("[action]")]
-        public ActionResult Update(ApiWrapper<TModel> data)
-        {
-            secUsersBR usBR = new secUsersBR(true);
-            string message = null;
-            SOLLAVO.Core.Security.BusinessObjects.secUser user = GetUserAuthorized(data, message);
-            
-            if (user != null && !string.IsNullOrEmpty(data.CompanyId))
-            {
-                try
-                {
-                    
-                    IsRESTRequest = true;
-
-                    Guid guidCompany = Guid.Parse(data.CompanyId);
-                    
-                    var contextReq = GetContextRequest();
-
-                    if (string.IsNullOrEmpty(data.AppKey))
-                    {
-                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
-                    }
-
-                    if (!string.IsNullOrEmpty(data.AppKey))
-                    {
-                        contextReq.Module = Cache.Caching.SystemObjects.GetModuleByKey(data.AppKey); 
-                    }
-
-                    HttpContext.Items["IsApiRequest"] = true;
-                    contextReq.IsApiRequest = true;
-                    contextReq.UseMode = data.Usemode;
-                    contextReq.ApiWrapper = data;
-                    contextReq.OverrideApp = data.OverrideAppNameKey;
-                    contextReq.User = user;
-                    
-                    secCompany company = Cache.Caching.SystemObjects.GetCompany(data.CompanyId, contextReq);
-                    
-                    if (!string.IsNullOrEmpty(data.Fields))
-                    {
-                        contextReq.CustomQuery.SpecificProperties = data.Fields.Split(char.Parse(",")).ToList();
-                    }
-
-                    contextReq.Company = company;
-
-                    if (data.Item != null && data.Items.Count == 0)
-                    {
-                        data.Items.Add(data.Item);
-                    }
-
-                    return ApiUpdateGen(data.Items, contextReq);
-                }
-                catch(Exception ex)
-                {
-                    return Json(ex.ToString());
-                }
-            }
-            else
-            {
-                if (Request.Query["v"].ToString() == "2")
-                {
-                    return ResolveApiResponse("error", "not-authorized", message, null);
-                }
-                else
-                {
-                    return Json("Not authorized");
-                }
-            }
-        }          
-
-
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual List<PropertyDefinition> GetProperties(UIModel uiModel, params string[] specificProperties)
-        {
-            
-            return null;
-        }
-        
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual List<PropertyDefinition> GetProperties(UIModel uiModel, bool decripted, Guid? id, params string[] specificProperties)
-        {
-            
-            return null;
-        }
-
-
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual UIModel<TModel> GetByForShow(string filter, int? pageSize, int? page, string orderBy, string orderDir, ContextRequest contextRequest, params object[] extraParams)
-        {
-            return null;
-        }
-
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected ContentResult GetByJsonBase(string filter, int? pageSize, int? page, string orderBy, string orderDir)
-        {
-            return GetByJsonBase(filter, pageSize, page, orderBy, orderDir, null);
-        }
-
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected  ContentResult GetByJsonBase(string filter, int? pageSize, int? page, string orderBy, string orderDir, object[] extraParams)
-        {
-            return GetByJsonBase(filter, pageSize, page, orderBy, orderDir, null, extraParams);
-        }
-
-        [ApiExplorerSettings(IgnoreApi = true)]
-        protected  ContentResult GetByJsonBase(string filter, int? pageSize, int? page, string orderBy, string orderDir, ContextRequest contextRequest, object[] extraParams)
-        {
-            if (contextRequest == null)
-            {
-                contextRequest = GetContextRequest(); 
             }
             
-            var uiModel = GetByForShow(HttpUtility.UrlDecode(filter), pageSize, page, 
-                                        orderBy, orderDir, contextRequest, extraParams);
-
-            if (uiModel.ContextType == UIModelContextTypes.Items)
+            
+            // This check runs after the "rok" check, so a plain "ok" answer leaves the stored
+            // wrapped response in Items.
+            if (responseWrapped != null)
             {
-                if (uiModel.Properties.Count(p => p.MaxLengthInList != null) > 0)
-                {    
-                    
-                    string pname = "";
-                    foreach (var item in uiModel.Items)
-                    {
-                        
-                        foreach (var prop in uiModel.Properties.Where(p => p.MaxLengthInList != null))
-                        {
-                            if (prop.IsNavigationProperty) 
-                            {
-                                pname = "Fk" + prop.PropertyName + "Text";
-                            }
-                            else 
-                            {
-                                pname = prop.PropertyName;
-                            }
-
-                            var value = item.GetType().GetProperty(pname).GetValue(item);
-                            if (value != null)
-                            {
-                                if (value.ToString().Length > prop.MaxLengthInList)
-                                {
-                                    item.GetType().GetProperty(pname).SetValue(item, value.ToString().Substring(0, (int)prop.MaxLengthInList) + "...");
-                                }
-                            }
-                        }
-                    }
-                }
-            }
-
-            if (IsRESTRequest && contextRequest.CustomQuery.SpecificProperties.Count > 0)
-            {
-                foreach (var prop in uiModel.Properties)
-                {
-                    if (prop.SystemProperty == null && !prop.IsHidden) 
-                    {
-                        if (!contextRequest.CustomQuery.SpecificProperties.Contains(prop.PropertyName))
-                        {
-                            prop.IsHidden = true;
-                        }
-                    }
-                }
-            }
-
-            var hashResponse =  Utils.SmartJsonSerialize(uiModel, contextRequest, false);
-            var response = "{\"status\":\"success\", \"data\" :" + hashResponse + "}";
-
-            var oresponse  = HttpContext.Items["api-response"];
-            var isSerializedResponse = HttpContext.Items["api-response-isserialized"];
-
-            if (oresponse != null)
-            {
-
-                var apiResponse = (ApiWrapperResponse)oresponse;
-                if (isSerializedResponse != null)
-                {
-                    response = "{\"status\":\"success\", \"data\" :" + apiResponse.data + "}";
-                }
-                else
-                {
-                    response  = Newtonsoft.Json.JsonConvert.SerializeObject(apiResponse);
-                }
-
-                HttpContext.Items["api-response-isserialized"] = null;
-
+                var responseWrappedCast = (ApiWrapperResponse)responseWrapped;
+                // The item is cleared once read, so a second call in the same request falls back
+                // to the passed arguments.
                 HttpContext.Items["api-response"] = null;
+                return Json( responseWrappedCast );
+            }
+
+            
+            // Only the exact lowercase value "true" drops null members; "True" or "1" keep them as
+            // null in the output.
+            if (Request != null && Request.Query.TryGetValue("ignorenulls",out rokValue) && rokValue.ToString() == "true")
+            {
+                output = JsonConvert.SerializeObject(new { status, reason, message, data }, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+            }
+            else
+            {
+                 // Property names follow the anonymous type, for example
+                 // {"status":"ok","reason":"create","message":null,"data":{...}}.
+                 output = JsonConvert.SerializeObject(new { status, reason, message, data });
+            }
+                       
+
+            return Content(output, "application/json");
+        }
+
+        /// <summary>
+        /// Indica si se trata de una solicitud de tipo Rest
+        /// </summary>
+        protected bool IsRESTRequest { get; set; }
+
+        /// <summary>
+        /// Obtiene objeto de usuario autorizado, para ello realiza las validaciones de token de autorización y de acceso a la url
+        /// </summary>
+        /// <param name="data">Objeto de tipo ApiWrapper que contiene información de acceso a la url o funcionalidad</param>
+        /// <param name="reason">Razón operación</param>
+        /// <returns>Retorna el objeto de usuario <see cref="secUser"/> autorizado</returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected secUser GetUserAuthorized(ApiWrapper data, string reason)
+        {
+            var requestHttp = ControllerContext.HttpContext.Request;
+            secUser userForLog = null;
+
+
+            // A new filter is built on every call, so nothing from one authorization is kept for
+            // the next.
+            var authorized = new MyAPIAuthorizeFilter();
+
+
+            userForLog = authorized.GetUserAuthorized(data, requestHttp, reason);
+
+
+            return userForLog;
+
+        }
+
+        /// <summary>
+        /// The current request, read when used, since MVC sets the context only after the
+        /// controller is constructed; null outside a request.
+        /// </summary>
+        private Microsoft.AspNetCore.Http.HttpRequest Request { get { return HttpContext?.Request; } }
+
+        /// <summary>
+        /// Obtiene o establece objeto <see cref="SOLLAVO.Core.My.ContextRequest"/>
+        /// </summary>
+        public SOLLAVO.Core.My.ContextRequest ContextRequest { get; set; }
+
+
+
+        /// <summary>
+        /// Obtiene diccionario de valores indicados por la ruta
+        /// </summary>
+        /// <returns>Diccionario de tipo <see cref="RouteValueDictionary"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected RouteValueDictionary GetRouteData()
+        {
+            // This always returns a new empty dictionary; no route values are copied into it.
+            var routeQueryParams = new RouteValueDictionary();
+
+            return routeQueryParams;
+        }
+
+
+        /// <summary>
+        /// Obtiene definición de propiedad custom
+        /// </summary>
+        /// <param name="propertyName">Nombre de la propiedad</param>
+        /// <param name="urlRequest">Url para navegación de la propiedad</param>
+        /// <returns>Retorna objeto de tipo <see cref="Models.PropertyDefinition"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected Models.PropertyDefinition GetPropertyDefinition(string propertyName, string urlRequest)
+        {
+            Models.PropertyDefinition result = new Models.PropertyDefinition();
+
+            var sympol = "?";
+            // If the URL already has a query string, the tab parameter is appended with "&":
+            // "/x?a=1" becomes "/x?a=1&idTab=Orders", while "/x" becomes "/x?idTab=Orders".
+            if (urlRequest.Contains("?"))
+            {
+                sympol = "&"; // devuelve con parametros extra si se detecta un ?
+            }
+
+            result.Link = urlRequest + sympol + "idTab=" + propertyName; // parametros extra
+            result.IsNavigationPropertyMany = true;
+            result.PropertyName = propertyName;
+            result.IsHidden = false;
+
+            return result;
+        }
+
+        /// <summary>
+        /// Obtiene definición de propiedad
+        /// </summary>
+        /// <param name="propertyName">Nombre de la propiedad</param>
+        /// <param name="model">Objeto fuente</param>
+        /// <returns>Retorna objeto de tipo <see cref="Models.PropertyDefinition"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected Models.PropertyDefinition GetPropertyDefinition(string propertyName, object model)
+        {
+            // GetProperty returns null for an unknown name, and the overload below then reads
+            // property.PropertyType and throws.
+            return GetPropertyDefinition(model.GetType().GetProperty(propertyName), model);
+        }
+
+        /// <summary>
+        /// Obtiene definición de propiedad
+        /// </summary>
+        /// <param name="property"><see cref="PropertyInfo"/> Info de la propiedad</param>
+        /// <param name="model">Objeto fuente</param>
+        /// <returns>Retorna objeto de tipo <see cref="Models.PropertyDefinition"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        private Models.PropertyDefinition GetPropertyDefinition(PropertyInfo property, object model)
+        {
+            Models.PropertyDefinition result = new Models.PropertyDefinition();
+
+            bool nullable = false;
+            Type type = property.PropertyType;
+
+            // Nullable<T> is unwrapped, so int? reports TypeName "Int32" with Nullable true.
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>))
+            {
+                nullable = true;
+                type = type.GetGenericArguments()[0];
+            }
+
+            string typeName = type.Name;
+
+            // A string is a reference type, so it is always marked nullable; the test matches any
+            // type name containing "String".
+            if (typeName.Contains("String"))
+            {
+                nullable = true;
+            }
+
+            result.IsHidden = false;
+            result.TypeName = type.Name;
+            result.PropertyName = property.Name;
+            result.Nullable = nullable;
+
+            var filterableAttrib = MetadataAttributes.GetMyAttribute<RelationFilterableAttribute>(property);
+            // A property counts as navigation only when it carries the filterable attribute and
+            // that attribute names a provider class.
+            if (filterableAttrib != null && filterableAttrib.DataClassProvider != null)
+            {
+                result.IsNavigationProperty = true;
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Obtiene el texto en el lenguaje del idioma del usuario y sistema <see cref="SOLLAVO.Core.BR.BRLocalization"/> 
+        /// </summary>
+        /// <param name="moduleKey">Llave de módulo</param>
+        /// <param name="entityKey">Llave de entidda</param>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected void GetUISingleText(string moduleKey, string entityKey)
+        {
+        }
+
+
+        /// <summary>
+        /// Obtiene definición de propiedad copiada con el modo de uso indicado
+        /// </summary>
+        /// <param name="property">Definicio de la propiedad que se copiará</param>
+        /// <param name="usemode">Nombre del modo de uso</param>
+        /// <param name="query">Parámetros de consulta</param>
+        /// <returns>Retorna objeto de tipo <see cref="Models.PropertyDefinition"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]      
+        protected Models.PropertyDefinition GetCopyProperty(Models.PropertyDefinition property, string usemode, string query)
+        {
+            Models.PropertyDefinition response = new Models.PropertyDefinition();
+
+            // The copy comes from GetConverted, so the later CustomProperties edits do not touch
+            // the source definition, provided that call copies the list.
+            response = (Models.PropertyDefinition)SOLLAVO.Core.BR.Utils.GetConverted(response, property);
+
+            if (!String.IsNullOrEmpty(usemode) )
+            {
+                // The use mode is added to the name as a suffix: "Name" with mode "short" becomes
+                // "Name_short".
+                response.PropertyName = response.PropertyName + "_" + usemode;
+                response.UseMode = usemode;
+            }
+
+            // Only the first "query" entry is removed, so at most one is replaced here.
+            var customPropertyQuery = response.CustomProperties.FirstOrDefault(p => p.Name == "query");
+            if (customPropertyQuery != null)
+            {
+                response.CustomProperties.Remove(customPropertyQuery); // elimina por si acaso las propiedades de nombre query que se repiten
+            }
+
+            if ( !String.IsNullOrEmpty(query))
+            {
+                
+                response.CustomProperties.Add(new Models.CustomProperty() { Name = "query", Value = query }); // adiciona las propiedades de consulta
             }
 
 
-            return Content(response, "application/json");
+            return response;
         }
-        
+
+
+
+
+
+
+        #region UIModel funciones para retornar la configuración base de un objeto UIModel
+
+        /// <summary>
+        /// Obtiene modelo de ui a partir de un modelo de aplicación
+        /// </summary>
+        /// <param name="model">Modelo de aplicación</param>
+        /// <returns>Modelo de UI de tipo <see cref="Models.UIModel"/></returns>
         [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual List<TModel> GetBy(string filter, int? pageSize, int? page, string orderBy, string orderDir, ContextRequest contextRequest, params object[] extraParams)
-        {
-            return null;
+        protected Models.UIModel GetUIModel(object model)
+        {            
+            return GetUIModel(model, null );
         }
-        
+
+        /// <summary>
+        /// Obtiene modelo de ui a partir de un modelo de aplicación
+        /// </summary>
+        /// <param name="model">Modelo de aplicación</param>
+        /// <param name="version">SIN USO ACTUALMENTE </param>
+        /// <returns>Modelo de UI de tipo <see cref="Models.UIModel"/></returns>
         [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual void OnVirtualLayoutSettings(object sender, MyEventArgs<UIModel<TModel>> e)
+        protected Models.UIModel GetUIModel(object model, int version)
         {
+            // The version value is never read; any version only switches on NewUILayoutTool.
+            Models.UIModel result = GetUIModel(model, null);
+
+            result.NewUILayoutTool = true; // actualiza a la nueva versión de configurador de campos
+            
+            return result;
         }
-        
+
+        /// <summary>
+        /// Obtiene modelo de ui a partir de un modelo de aplicación seleccionando cierte propiedades
+        /// </summary>
+        /// <param name="model">Modelo de aplicación</param>
+        /// <param name="properties">Propiedades que serán retornadas dentro del Ui model</param>
+        /// <returns>Modelo de UI de tipo <see cref="Models.UIModel"/></returns>
         [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual UIModel<TModel> GetContextModel(UIModelContextTypes formMode, TModel model)
+        protected Models.UIModel GetUIModel(object model, string[] properties )
         {
-            return null;
+            var result = new Models.UIModel();
+            // Order starts at 1 and goes up once per source property; any added "Text" companion
+            // keeps no order of its own.
+            int propOrder = 1;
+            result.IsNew = true;
+            result.ContextType = Api.UIModelContextTypes.EditForm;
+
+            var areaName = SOLLAVO.Core.Web.Utils.GetRouteDataOrQueryParam(this.ControllerContext, "area");
+            var controllerName = SOLLAVO.Core.Web.Utils.GetRouteDataOrQueryParam(this.ControllerContext, "controller");
+            var actionName = SOLLAVO.Core.Web.Utils.GetRouteDataOrQueryParam(this.ControllerContext, "action");
+
+            // Update and create are both switched on because the model starts out as a new edit
+            // form.
+            result.SetAction("u", true);
+            result.SetAction("c", true);
+
+            result.AreaAction = areaName;
+            result.ControllerAction = controllerName;
+            result.ControllerName = controllerName;
+            result.ActionName = actionName;
+            
+
+            if (model != null)
+            {
+
+                var propbase = new Models.ModelBase().GetType().GetProperties().ToList();
+
+                var properties2 = new List<PropertyInfo>();
+
+                // With an explicit list, only the named properties are used, kept in reflection
+                // order rather than list order; names not found are skipped silently.
+                if (properties != null && properties.Length > 0)
+                {
+                    properties2 = model.GetType().GetProperties().Where(p => properties.ToList().Exists(x => x == p.Name)).ToList();
+                }
+                else
+                {
+                    // Without a list, every property declared on ModelBase is left out, matched by
+                    // name only.
+                    properties2 = model.GetType().GetProperties().Where(p => !propbase.Exists(x => x.Name == p.Name)).ToList();
+                }
+
+
+
+                foreach (PropertyInfo prop in properties2)
+                {
+                    Models.PropertyDefinition prop1 = GetPropertyDefinition(prop, model);
+
+                    prop1.Order = propOrder;
+                    result.Properties.Add(prop1);
+
+                    // A single-valued navigation gets a string companion "<Name>Text" placed right
+                    // after it, for example CustomerId followed by CustomerIdText.
+                    if (prop1.IsNavigationProperty && !prop1.IsNavigationPropertyMany)
+                    {
+                        var prop2 = new Models.PropertyDefinition();
+                        prop2.PropertyName = prop1.PropertyName + "Text" ;
+                        prop2.TypeName = "String";
+
+                        result.Properties.Add(prop2);
+                    }
+
+
+                    propOrder++;
+                }
+
+            }
+
+            return result;
         }
-        
+
+        #endregion
+
+
+        /// <summary>
+        /// Indica que página es de tipo de formulario de Editar o Formulario de detalles
+        /// </summary>
+        /// <param name="uiModel">Modelo de UI de tipo <see cref="Models.UIModel"/></param>
+        /// <returns>Retorna si modelo de ui es de tipo formulario de Editar o Formulario de detalles </returns>
         [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual void OnVirtualFilterShowing(object sender, MyEventArgs<UIModel<TModel>> e)
+        protected bool IsEditOrDetailsForm(Models.UIModel uiModel)
         {
+            return uiModel.ContextType == UIModelContextTypes.DisplayForm || uiModel.ContextType == UIModelContextTypes.EditForm;
         }
-        
+
+        /// <summary>
+        /// Indica que página es de tipo exportación 
+        /// </summary>
+        /// <param name="uiModel">Modelo de UI de tipo <see cref="Models.UIModel"/></param>
+        /// <param name="actionExportKey">llave de la acción de exportación</param>
+        /// <returns>Retorna si página es de tipo exportación</returns>
         [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual void OnVirtualExportActionsCreated(object sender, MyEventArgs<UIModel<TModel>> e)
+        protected bool IsExportDownload(Models.UIModel uiModel, string actionExportKey)
         {
+            bool result = false;
+            // Export is confirmed only for ExportDownload forms; with a key given, the "actionKey"
+            // query value must match it exactly.
+            if (uiModel.ContextType == UIModelContextTypes.ExportDownload)
+            {
+                if (!String.IsNullOrEmpty(actionExportKey))
+                {
+                    if (Request != null)
+                    {
+                        var queryWorkspacesKey = Request.Query["actionKey"].ToString();
+                        if (queryWorkspacesKey == actionExportKey)
+                        {
+                            result = true;
+                        }
+                    }
+
+                }
+                else
+                {
+                    result = true;
+                }
+            }
+
+            return result;
         }
-        
+
+
+        /// <summary>
+        /// Obtiene valor de la ruta solicitada o el valor indicado en los querystrings 
+        /// </summary>
+        /// <param name="param">Nombre de la ruta o querystring</param>
+        /// <returns>Retorna valor encontrado por la ruta o querystring indicado</returns>
         [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual void OnVirtualDownloading(object sender, MyEventArgs<ContextActionModel<TModel>> e)
+        protected string GetRouteDataOrQueryParam(string param)
         {
+            // This always returns null and never reads route data or the query string.
+            string result = null;
+            return result;
         }
-        
+
+
+        /// <summary>
+        /// Establece las propiedades a retornar en un consulta mediante la propiedad fields de querystring 
+        /// </summary>
+        /// <param name="uiModel">Modelo de UI de tipo <see cref="Models.UIModel"/></param>
         [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual void OnVirtualShowing(object sender, MyEventArgs<UIModel<TModel>> e)
+        protected void SetDefaultProperties(Models.UIModel uiModel)
         {
+            // Only list and item contexts use "fields"; a field name is matched case-sensitively
+            // and can only un-hide a property, never hide one.
+            if (uiModel.ContextType == UIModelContextTypes.ListForm || uiModel.ContextType == UIModelContextTypes.Items)
+            {
+                if (Request != null)
+                {
+                    if (!String.IsNullOrEmpty(Request.Query["fields"].ToString()))
+                    {
+                        var propeties = Request.Query["fields"].ToString().Split(',');
+
+                        for (int i = 0; i < propeties.Length; i++)
+                        {
+                            var prop = propeties[i];
+                            var propDef = uiModel.Properties.FirstOrDefault(p => p.PropertyName == prop);
+
+                            if (propDef != null)
+                            {
+                                propDef.IsHidden = false;
+                            }
+                        }
+                    }
+                }
+
+            }
         }
-        
+
+        /// <summary>
+        /// Establecer valores de contexto desde el controlador
+        /// </summary>
+        /// <param name="httpContext">Contexto de la petición http</param>
+        /// <param name="context">Contexto de peticion de tipo <see cref="ContextRequest"/></param>
         [ApiExplorerSettings(IgnoreApi = true)]
-        protected virtual void OnVirtualUISettings(object sender, MyEventArgs<UIModel<TModel>> e)
+        private void GetContextRequestValues(HttpContext httpContext, My.ContextRequest context)
         {
+            My.CurrentContextInfo currentCtx = null;
+
+            // For non-REST requests, the previous context is copied first so that its User and
+            // Company can be reused below.
+            if (!this.IsRESTRequest)
+            {
+                currentCtx = My.Context.CurrentContext;
+                if (currentCtx != null)
+                {
+                    context.CurrentContext = currentCtx.CopySafe();
+                }
+            }
+            
+
+            if (!this.IsRESTRequest && currentCtx != null && currentCtx.User != null) // solicitudes parciales (Mvc)
+            {
+                if (currentCtx != null)
+                {
+                    context.User = currentCtx.User; // se recupera del contexto anterior
+                }
+            }
+            else if (HttpContext != null) // solicitudes rest
+            {
+                // REST requests read the user and company that earlier pipeline steps stored in
+                // HttpContext.Items; if missing or of another type, they become null.
+                context.User = HttpContext.Items["user"] as secUser;
+            }
+
+            // A user with no time zone gets the default one, applied after the user is known and
+            // before the company is read.
+            if (context.User != null && context.User.TimeZoneId == null)
+            {
+                SOLLAVO.Core.Globalization.Utils.SetUserDefaultTimeZone(context);
+            }
+
+
+            if (!this.IsRESTRequest && currentCtx != null && currentCtx.Company != null) // solicitudes parciales (Mvc)
+            {
+                context.Company = currentCtx.Company; // se recupera del contexto anterior
+            }
+            else if (HttpContext != null) // solicitudes rest
+            {
+                context.Company = HttpContext.Items["company"] as secCompany;
+            }
+
+
+            // When no previous context exists, one is created here so that ApplicationPath and
+            // ApplicationHome can always be set.
+            if (context.CurrentContext == null) context.CurrentContext = new My.CurrentContextInfo(context);
+
+            context.CurrentContext.ApplicationPath = System.AppDomain.CurrentDomain.BaseDirectory;
+            context.CurrentContext.ApplicationHome = Web.Urls.GetSiteRoot(context);
+
+            if (!this.IsRESTRequest && httpContext != null)
+            {
+                var areaName = SOLLAVO.Core.Web.Utils.GetRouteDataOrQueryParam(this.ControllerContext, "area");
+
+                context.Module = Cache.Caching.SystemObjects.GetModuleByKey(areaName);
+            }
+
+            // The language comes from the current thread's UI culture, for example "es-CO".
+            context.Language = Thread.CurrentThread.CurrentUICulture.ToString();
+
+            // This reads context.HttpContext, which GetContextRequest has set to the controller's
+            // context when no other was passed in.
+            if (context.HttpContext.Request != null)
+            {
+
+                if (!String.IsNullOrEmpty(context.HttpContext.Request.Query["fields"].ToString()))
+                {
+                    context.CustomQuery = new CustomQuery();
+                    string[] properties = context.HttpContext.Request.Query["fields"].ToString().Split(',');
+
+                    foreach (string prop in properties)
+                    {
+                        // "Id" is skipped because it is always included; "fields=Id,Name" adds
+                        // only "Name".
+                        if (prop != "Id") // esta propiedad se adiciona por defecto
+                        {
+                            context.CustomQuery.SpecificProperties.Add(prop);
+                        }
+
+                    }
+                }
+
+
+
+                if (!String.IsNullOrEmpty(context.HttpContext.Request.Query["intDef"].ToString()))
+                {
+                    context.CustomParams.Add(new CustomParam() { Name = "IntDef", Value = context.HttpContext.Request.Query["intDef"].ToString() });
+                    string itemId = SOLLAVO.Core.Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "id");
+
+                    if (!string.IsNullOrEmpty(itemId))
+                    {
+                        // Dashes in the route id are turned into slashes before the key is built,
+                        // so "a-b" becomes "a/b".
+                        context.CustomParams.Add(new CustomParam() { Name = "IdItemForIntegrate", Value = SOLLAVO.Core.Entities.Utils.GetPropertyKey(itemId.Replace("-", "/")) });
+                    }
+
+
+                }
+
+                // Both read the controller's route, query and form unless the controller has its
+                // own UseMode or overrideModule.
+                var useMode = GetUseMode();
+
+                // Ahora preguntar por override app 
+                var overrideApp = GetOverrideApp(ControllerContext);
+
+                context.UseMode = useMode;
+                context.OverrideApp = overrideApp;
+            }
+
         }
-        
-        
+
+        /// <summary>
+        /// Obtiene contexto de la petición
+        /// </summary>
+        /// <returns> Retorna el contexto de la petición <see cref="ContextRequest"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected My.ContextRequest GetContextRequest()
+        {
+            return GetContextRequest(ControllerContext.HttpContext);
+        }
+
+        /// <summary>
+        /// Obtiene contexto de la petición a partir de un contexto Http
+        /// </summary>
+        /// <param name="httpContext">Contexto de la petición Http</param>
+        /// <returns> Retorna el contexto de la petición <see cref="ContextRequest"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected My.ContextRequest GetContextRequest(HttpContext httpContext)
+        {
+            My.ContextRequest result = null;
+            // An existing ContextRequest is reused and changed in place, so repeated calls
+            // overwrite the same object.
+            if (ContextRequest == null)
+            {
+                result = new My.ContextRequest();
+            }
+            else
+            {
+                result = ContextRequest;
+            }
+            
+
+            result.HttpContext = httpContext;
+
+            if (result.HttpContext == null) result.HttpContext = ControllerContext.HttpContext;
+
+            GetContextRequestValues(httpContext, result);
+
+            // The domain company is used only as a fallback, when there is an HttpContext.
+            if (result.Company == null && httpContext != null)
+            {
+                var companyModule = SOLLAVO.Core.Web.Utils.GetDomainCompany(httpContext);
+                if (companyModule != null && companyModule.secCompany != null)
+                {
+                    result.Company = companyModule.secCompany;
+                }
+            }
+
+            return result;
+        }
+
+
+
+
+
+
+        /// <summary>
+        /// Obtiene el modo de uso de la página
+        /// </summary>
+        /// <returns>Retorna el nombre del modo de uso<see cref="ContextRequest.UseMode"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected string GetUseMode()
+        {
+            return GetUseMode(ControllerContext);
+        }
+
+        /// <summary>
+        /// Obtiene el modo de uso de la página a partir de un controlador
+        /// </summary>
+        /// <param name="context">Contexto del controlador</param>
+        /// <returns>Retorna el nombre del modo de uso <see cref="ContextRequest.UseMode"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected string GetUseMode(ControllerContext context)
+        {
+            var result = (string)null;
+
+            // A UseMode set on the controller wins over any route, query or form value.
+            if (UseMode == null)
+            {
+                var contextLocal = context;
+
+                if (contextLocal != null && contextLocal.RouteData != null)
+                {
+                    // Route values come before data tokens, and both come before query and form; a
+                    // route value ends the search even when it is empty.
+                    if (contextLocal.RouteData.Values["usemode"] != null || contextLocal.RouteData.DataTokens["usemode"] != null)
+                    {
+                        if (contextLocal.RouteData.Values["usemode"] != null)
+                        {
+                            result = contextLocal.RouteData.Values["usemode"].ToString();
+                        }
+                        else
+                        {
+                            result = contextLocal.RouteData.DataTokens["usemode"].ToString();
+                        }
+
+                        return result;
+                    }
+
+                    if (!string.IsNullOrEmpty(contextLocal.HttpContext.Request.Query["usemode"].ToString()))
+                    {
+                        result = contextLocal.HttpContext.Request.Query["usemode"].ToString();
+                    }
+                    else if (contextLocal.HttpContext.Request.HasFormContentType && !string.IsNullOrEmpty((string)contextLocal.HttpContext.Request.Form["usemode"]))
+                    {
+                        result = (string)contextLocal.HttpContext.Request.Form["usemode"];
+                    }
+                }
+            }
+            else
+            {
+                result = UseMode;
+            }
+
+            return result;
+        }
+
+
+        /// <summary>
+        /// Obtiene el nombre de la app sobrescrita por la url <see cref="ContextRequest.OverrideApp"/>
+        /// </summary>
+        /// <param name="context">Contexto del controlador</param>
+        /// <returns>Retorna el nombre de la aplicación sobrescrita por la url</returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected string GetOverrideApp(ControllerContext context = null)
+        {
+            var result = (string)null;
+
+            if (overrideModule == null)
+            {
+                var contextLocal = context;
+                // Unlike GetUseMode, RouteData is not null-checked here.
+                if (contextLocal != null && contextLocal.HttpContext.Request != null)
+                {
+                    if (contextLocal.RouteData.Values["overrideModule"] != null || contextLocal.RouteData.DataTokens["overrideModule"] != null)
+                    {
+
+                        if (contextLocal.RouteData.Values["overrideModule"] != null)
+                        {
+                            result = contextLocal.RouteData.Values["overrideModule"].ToString();
+                        }
+                        else
+                        {
+                            result = contextLocal.RouteData.DataTokens["overrideModule"].ToString();
+                        }
+
+                        return result;
+                    }
+
+                    if (!string.IsNullOrEmpty(contextLocal.HttpContext.Request.Query["overrideModule"].ToString()))
+                    {
+                        result = contextLocal.HttpContext.Request.Query["overrideModule"].ToString();
+                    }
+                    else if (contextLocal.HttpContext.Request.HasFormContentType && !string.IsNullOrEmpty((string)contextLocal.HttpContext.Request.Form["overrideModule"]))
+                    {
+                        result = (string)contextLocal.HttpContext.Request.Form["overrideModule"];
+                    }
+                }
+            }
+            else
+            {
+                result = overrideModule;
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Obtiene resultado de peticiones desde js para vistas
+        /// </summary>
+        /// <param name="methodName">Nombre de la función</param>
+        /// <param name="filter">Texto indice de filtro</param>
+        /// <param name="queryParams">Parámetros de consulta</param>
+        /// <param name="parameters">Parámetros</param>
+        /// <returns></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        public ActionResult GetJsonContent(string methodName, string filter, string queryParams, string[] parameters)
+        {
+            // This always returns empty content, whatever the arguments.
+            return Content("");
+        }
+
+
+
+
+
+
+
+        /// <summary>
+        /// Retorna el string plano o el json con formato de respuesta de cliente mediante la querystring format
+        /// </summary>
+        /// <param name="content">Contenido respuesta</param>
+        /// <returns>Retorna objeto respuesta <see cref="Microsoft.AspNetCore.Mvc.ContentResult"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected Microsoft.AspNetCore.Mvc.ContentResult Content(string content)
+        {
+
+            if (Request != null)
+            {
+                if (!String.IsNullOrEmpty(Request.Query["format"].ToString()))
+                {
+                    // "format" is compared without case, so "JSON" works too; the plain text is
+                    // then sent as a quoted JSON string, for example ok becomes "ok".
+                    if (Request.Query["format"].ToString().ToLower() == "json")
+                    {
+                        return GetJsonFormat(content);
+                    }
+                }
+            }
+
+            return base.Content(content);
+        }
+
+        /// <summary>
+        /// Retorna json de un objeto
+        /// </summary>
+        /// <param name="result">Objeto que se convertirá a Json</param>
+        /// <returns>Retorna objeto respuesta <see cref="Microsoft.AspNetCore.Mvc.ContentResult"/></returns>
+        [ApiExplorerSettings(IgnoreApi = true)]
+        protected Microsoft.AspNetCore.Mvc.ContentResult GetJsonFormat(object result)
+        {
+
+            string resultJson = Newtonsoft.Json.JsonConvert.SerializeObject(result);
+            // The content type is not set here, unlike in Json, so the serialized text is sent
+            // with the default content type of Content.
+            return base.Content(resultJson);
+        }
+
+       
     }
+
+
 }
