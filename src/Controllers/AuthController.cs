@@ -27,30 +27,30 @@ namespace SOLLAVO.Core.Api.Controllers
 
         private secModuleUserCompany GetModuleUserCompany(Guid? guidModule, Guid? guidUser, Guid? guidCompany, SOLLAVO.Core.My.ContextRequest contextRequest)
         {
-            var str = new secModuleUserCompaniesBR(true);
-            var xx = str.GetBy(p => (p.GuidModule == guidModule) && (p.GuidUser == guidUser) && (p.GuidCompany == guidCompany), contextRequest).FirstOrDefault();
-            if (xx == null)
+            var moduleUserCompaniesBR = new secModuleUserCompaniesBR(true);
+            var moduleUserCompany = moduleUserCompaniesBR.GetBy(p => (p.GuidModule == guidModule) && (p.GuidUser == guidUser) && (p.GuidCompany == guidCompany), contextRequest).FirstOrDefault();
+            if (moduleUserCompany == null)
             {
-                xx = new secModuleUserCompany();
-                xx.secCompany = new secCompany()
+                moduleUserCompany = new secModuleUserCompany();
+                moduleUserCompany.secCompany = new secCompany()
                 {
                     GuidCompany = guidCompany.Value
                 };
-                xx.secModule = new secModule()
+                moduleUserCompany.secModule = new secModule()
                 {
                     GuidModule = guidModule.Value
                 };
-                xx.secUser = new secUser()
+                moduleUserCompany.secUser = new secUser()
                 {
                     GuidUser = guidUser.Value
                 };
-                xx.NewNotifications = 0;
-                xx.GuidModuleUserCompany = Utilities.UUID.NewSequential();
-                str = new secModuleUserCompaniesBR(true);
-                xx = str.Create(xx, contextRequest);
+                moduleUserCompany.NewNotifications = 0;
+                moduleUserCompany.GuidModuleUserCompany = Utilities.UUID.NewSequential();
+                moduleUserCompaniesBR = new secModuleUserCompaniesBR(true);
+                moduleUserCompany = moduleUserCompaniesBR.Create(moduleUserCompany, contextRequest);
                 Notifications.Notification.IncrementNotificationInSocket(0, new secUser() { GuidUser = guidUser.Value }, guidCompany, guidModule, contextRequest);
             }
-            return xx;
+            return moduleUserCompany;
         }
 
         secUsersBR brUser;
@@ -69,14 +69,14 @@ namespace SOLLAVO.Core.Api.Controllers
         {
             lock (firebaseAppsLock)
             {
-                var crendentials = FirebaseApp.GetInstance(appKey);
-                if (crendentials == null)
+                var firebaseApp = FirebaseApp.GetInstance(appKey);
+                if (firebaseApp == null)
                 {
                     string pathServiceAccount = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys", appKey, "firebase_admin_sdk.json");
                     var options = new AppOptions() { Credential = GoogleCredential.FromFile(pathServiceAccount) };
-                    crendentials = FirebaseApp.Create(options, appKey);
+                    firebaseApp = FirebaseApp.Create(options, appKey);
                 }
-                return FirebaseAuth.GetAuth(crendentials);
+                return FirebaseAuth.GetAuth(firebaseApp);
             }
         }
 
@@ -88,18 +88,18 @@ namespace SOLLAVO.Core.Api.Controllers
         private List<CompanyRole> GetUserCompanies(Guid guidUser, string appNameKey)
         {
             var result = new List<CompanyRole>();
-            var str = new secUserCompaniesBR(true);
-            var people = str.GetBy(p => (p.GuidUser == guidUser) && (p.secRole != null && p.secCompany != null && p.secModule != null && p.secModule.ModuleKey == appNameKey), r => r.secRole);
-            foreach (var p in people)
+            var userCompaniesBR = new secUserCompaniesBR(true);
+            var userCompanies = userCompaniesBR.GetBy(p => (p.GuidUser == guidUser) && (p.secRole != null && p.secCompany != null && p.secModule != null && p.secModule.ModuleKey == appNameKey), r => r.secRole);
+            foreach (var p in userCompanies)
             {
-                CompanyRole y = new CompanyRole();
-                y.CompanyName = p.secCompany.Name;
-                y.GuidCompany = p.GuidCompany;
-                y.RoleNameKey = p.secRole.NameKey;
-                y.LastSelectedDate = p.LastSelectedDate;
-                y.GuidRole = p.GuidRole.Value;
-                y.RoleName = p.secRole.RoleName;
-                result.Add(y);
+                CompanyRole companyRole = new CompanyRole();
+                companyRole.CompanyName = p.secCompany.Name;
+                companyRole.GuidCompany = p.GuidCompany;
+                companyRole.RoleNameKey = p.secRole.NameKey;
+                companyRole.LastSelectedDate = p.LastSelectedDate;
+                companyRole.GuidRole = p.GuidRole.Value;
+                companyRole.RoleName = p.secRole.RoleName;
+                result.Add(companyRole);
             }
             return result;
         }
@@ -109,21 +109,21 @@ namespace SOLLAVO.Core.Api.Controllers
             var result = new List<Company>();
             foreach (var r in companyRoles)
             {
-                var xx = result.FirstOrDefault(p => p.IdCompany == r.GuidCompany.ToString());
-                if (xx == null)
+                var company = result.FirstOrDefault(p => p.IdCompany == r.GuidCompany.ToString());
+                if (company == null)
                 {
-                    xx = new Company();
-                    xx.Name = r.CompanyName;
-                    xx.IdCompany = r.GuidCompany.ToString();
+                    company = new Company();
+                    company.Name = r.CompanyName;
+                    company.IdCompany = r.GuidCompany.ToString();
 
                     var moduleUserCompany = GetModuleUserCompany(guidModule, guidUser, r.GuidCompany, contextRequest);
 
                     if (moduleUserCompany != null)
                     {
-                        xx.IdAppUserCompany = moduleUserCompany.GuidModuleUserCompany.ToString();
+                        company.IdAppUserCompany = moduleUserCompany.GuidModuleUserCompany.ToString();
                     }
 
-                    result.Add(xx);
+                    result.Add(company);
                 }
             }
             return result;
@@ -475,13 +475,12 @@ namespace SOLLAVO.Core.Api.Controllers
 
         private string getPartialToken(string fulltoken)
         {
-            var token = fulltoken;
-            string[] strTokenSpitted = token.Split(char.Parse("."));
-            if (strTokenSpitted.Length == 3)
+            string[] tokenParts = fulltoken.Split('.');
+            if (tokenParts.Length == 3)
             {
-                return strTokenSpitted[1];
+                return tokenParts[1];
             }
-            else return token;
+            else return fulltoken;
 
         }
 
@@ -489,21 +488,21 @@ namespace SOLLAVO.Core.Api.Controllers
         {
             if (!string.IsNullOrEmpty(data.FullName) && data.FirstName == null && data.LastName == null)
             {
-                int colName = 1;
-                var splitted = data.FullName.Split(char.Parse(" "));
+                int wordNumber = 1;
+                var words = data.FullName.Split(' ');
 
-                foreach (var row in splitted)
+                foreach (var word in words)
                 {
-                    if (colName == 1 && !string.IsNullOrWhiteSpace(row))
+                    if (wordNumber == 1 && !string.IsNullOrWhiteSpace(word))
                     {
-                        data.FirstName = row;
+                        data.FirstName = word;
                     }
                     else
-                        if (!string.IsNullOrWhiteSpace(row))
+                        if (!string.IsNullOrWhiteSpace(word))
                     {
-                        data.LastName = data.LastName == null ? row : data.LastName + " " + row;
+                        data.LastName = data.LastName == null ? word : data.LastName + " " + word;
                     }
-                    colName++;
+                    wordNumber++;
                 }
             }
 
@@ -653,8 +652,8 @@ namespace SOLLAVO.Core.Api.Controllers
         {
             try
             {
-                var user = brUser.IsEmailAvailable(data.Email);
-                if (user == true)
+                var isAvailable = brUser.IsEmailAvailable(data.Email);
+                if (isAvailable)
                 {
                     return Json(new { status = "success", message = "email-available" });
                 }
