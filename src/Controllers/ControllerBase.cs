@@ -128,7 +128,6 @@ namespace SOLLAVO.Core.Api.Controllers
         protected secUser GetUserAuthorized(ApiWrapper data, string reason)
         {
             var requestHttp = ControllerContext.HttpContext.Request;
-            secUser userForLog = null;
 
 
             // A new filter is built on every call, so nothing from one authorization is kept for
@@ -136,10 +135,7 @@ namespace SOLLAVO.Core.Api.Controllers
             var authorized = new MyAPIAuthorizeFilter();
 
 
-            userForLog = authorized.GetUserAuthorized(data, requestHttp, reason);
-
-
-            return userForLog;
+            return authorized.GetUserAuthorized(data, requestHttp, reason);
 
         }
 
@@ -164,9 +160,7 @@ namespace SOLLAVO.Core.Api.Controllers
         protected RouteValueDictionary GetRouteData()
         {
             // This always returns a new empty dictionary; no route values are copied into it.
-            var routeQueryParams = new RouteValueDictionary();
-
-            return routeQueryParams;
+            return new RouteValueDictionary();
         }
 
 
@@ -181,15 +175,15 @@ namespace SOLLAVO.Core.Api.Controllers
         {
             Models.PropertyDefinition result = new Models.PropertyDefinition();
 
-            var sympol = "?";
+            var separator = "?";
             // If the URL already has a query string, the tab parameter is appended with "&":
             // "/x?a=1" becomes "/x?a=1&idTab=Orders", while "/x" becomes "/x?idTab=Orders".
             if (urlRequest.Contains("?"))
             {
-                sympol = "&"; // devuelve con parametros extra si se detecta un ?
+                separator = "&"; // devuelve con parametros extra si se detecta un ?
             }
 
-            result.Link = urlRequest + sympol + "idTab=" + propertyName; // parametros extra
+            result.Link = urlRequest + separator + "idTab=" + propertyName; // parametros extra
             result.IsNavigationPropertyMany = true;
             result.PropertyName = propertyName;
             result.IsHidden = false;
@@ -378,41 +372,41 @@ namespace SOLLAVO.Core.Api.Controllers
             if (model != null)
             {
 
-                var propbase = new Models.ModelBase().GetType().GetProperties().ToList();
+                var baseProperties = new Models.ModelBase().GetType().GetProperties().ToList();
 
-                var properties2 = new List<PropertyInfo>();
+                var modelProperties = new List<PropertyInfo>();
 
                 // With an explicit list, only the named properties are used, kept in reflection
                 // order rather than list order; names not found are skipped silently.
                 if (properties != null && properties.Length > 0)
                 {
-                    properties2 = model.GetType().GetProperties().Where(p => properties.ToList().Exists(x => x == p.Name)).ToList();
+                    modelProperties = model.GetType().GetProperties().Where(p => properties.ToList().Exists(x => x == p.Name)).ToList();
                 }
                 else
                 {
                     // Without a list, every property declared on ModelBase is left out, matched by
                     // name only.
-                    properties2 = model.GetType().GetProperties().Where(p => !propbase.Exists(x => x.Name == p.Name)).ToList();
+                    modelProperties = model.GetType().GetProperties().Where(p => !baseProperties.Exists(x => x.Name == p.Name)).ToList();
                 }
 
 
 
-                foreach (PropertyInfo prop in properties2)
+                foreach (PropertyInfo prop in modelProperties)
                 {
-                    Models.PropertyDefinition prop1 = GetPropertyDefinition(prop, model);
+                    Models.PropertyDefinition propertyDefinition = GetPropertyDefinition(prop, model);
 
-                    prop1.Order = propOrder;
-                    result.Properties.Add(prop1);
+                    propertyDefinition.Order = propOrder;
+                    result.Properties.Add(propertyDefinition);
 
                     // A single-valued navigation gets a string companion "<Name>Text" placed right
                     // after it, for example CustomerId followed by CustomerIdText.
-                    if (prop1.IsNavigationProperty && !prop1.IsNavigationPropertyMany)
+                    if (propertyDefinition.IsNavigationProperty && !propertyDefinition.IsNavigationPropertyMany)
                     {
-                        var prop2 = new Models.PropertyDefinition();
-                        prop2.PropertyName = prop1.PropertyName + "Text" ;
-                        prop2.TypeName = "String";
+                        var textProperty = new Models.PropertyDefinition();
+                        textProperty.PropertyName = propertyDefinition.PropertyName + "Text" ;
+                        textProperty.TypeName = "String";
 
-                        result.Properties.Add(prop2);
+                        result.Properties.Add(textProperty);
                     }
 
 
@@ -456,8 +450,8 @@ namespace SOLLAVO.Core.Api.Controllers
                 {
                     if (Request != null)
                     {
-                        var queryWorkspacesKey = Request.Query["actionKey"].ToString();
-                        if (queryWorkspacesKey == actionExportKey)
+                        var queryActionKey = Request.Query["actionKey"].ToString();
+                        if (queryActionKey == actionExportKey)
                         {
                             result = true;
                         }
@@ -483,8 +477,7 @@ namespace SOLLAVO.Core.Api.Controllers
         protected string GetRouteDataOrQueryParam(string param)
         {
             // This always returns null and never reads route data or the query string.
-            string result = null;
-            return result;
+            return null;
         }
 
 
@@ -717,38 +710,36 @@ namespace SOLLAVO.Core.Api.Controllers
         [ApiExplorerSettings(IgnoreApi = true)]
         protected string GetUseMode(ControllerContext context)
         {
-            var result = (string)null;
+            string result = null;
 
             // A UseMode set on the controller wins over any route, query or form value.
             if (UseMode == null)
             {
-                var contextLocal = context;
-
-                if (contextLocal != null && contextLocal.RouteData != null)
+                if (context != null && context.RouteData != null)
                 {
                     // Route values come before data tokens, and both come before query and form; a
                     // route value ends the search even when it is empty.
-                    if (contextLocal.RouteData.Values["usemode"] != null || contextLocal.RouteData.DataTokens["usemode"] != null)
+                    if (context.RouteData.Values["usemode"] != null || context.RouteData.DataTokens["usemode"] != null)
                     {
-                        if (contextLocal.RouteData.Values["usemode"] != null)
+                        if (context.RouteData.Values["usemode"] != null)
                         {
-                            result = contextLocal.RouteData.Values["usemode"].ToString();
+                            result = context.RouteData.Values["usemode"].ToString();
                         }
                         else
                         {
-                            result = contextLocal.RouteData.DataTokens["usemode"].ToString();
+                            result = context.RouteData.DataTokens["usemode"].ToString();
                         }
 
                         return result;
                     }
 
-                    if (!string.IsNullOrEmpty(contextLocal.HttpContext.Request.Query["usemode"].ToString()))
+                    if (!string.IsNullOrEmpty(context.HttpContext.Request.Query["usemode"].ToString()))
                     {
-                        result = contextLocal.HttpContext.Request.Query["usemode"].ToString();
+                        result = context.HttpContext.Request.Query["usemode"].ToString();
                     }
-                    else if (contextLocal.HttpContext.Request.HasFormContentType && !string.IsNullOrEmpty((string)contextLocal.HttpContext.Request.Form["usemode"]))
+                    else if (context.HttpContext.Request.HasFormContentType && !string.IsNullOrEmpty(context.HttpContext.Request.Form["usemode"]))
                     {
-                        result = (string)contextLocal.HttpContext.Request.Form["usemode"];
+                        result = context.HttpContext.Request.Form["usemode"];
                     }
                 }
             }
@@ -769,36 +760,35 @@ namespace SOLLAVO.Core.Api.Controllers
         [ApiExplorerSettings(IgnoreApi = true)]
         protected string GetOverrideApp(ControllerContext context = null)
         {
-            var result = (string)null;
+            string result = null;
 
             if (overrideModule == null)
             {
-                var contextLocal = context;
                 // Unlike GetUseMode, RouteData is not null-checked here.
-                if (contextLocal != null && contextLocal.HttpContext.Request != null)
+                if (context != null && context.HttpContext.Request != null)
                 {
-                    if (contextLocal.RouteData.Values["overrideModule"] != null || contextLocal.RouteData.DataTokens["overrideModule"] != null)
+                    if (context.RouteData.Values["overrideModule"] != null || context.RouteData.DataTokens["overrideModule"] != null)
                     {
 
-                        if (contextLocal.RouteData.Values["overrideModule"] != null)
+                        if (context.RouteData.Values["overrideModule"] != null)
                         {
-                            result = contextLocal.RouteData.Values["overrideModule"].ToString();
+                            result = context.RouteData.Values["overrideModule"].ToString();
                         }
                         else
                         {
-                            result = contextLocal.RouteData.DataTokens["overrideModule"].ToString();
+                            result = context.RouteData.DataTokens["overrideModule"].ToString();
                         }
 
                         return result;
                     }
 
-                    if (!string.IsNullOrEmpty(contextLocal.HttpContext.Request.Query["overrideModule"].ToString()))
+                    if (!string.IsNullOrEmpty(context.HttpContext.Request.Query["overrideModule"].ToString()))
                     {
-                        result = contextLocal.HttpContext.Request.Query["overrideModule"].ToString();
+                        result = context.HttpContext.Request.Query["overrideModule"].ToString();
                     }
-                    else if (contextLocal.HttpContext.Request.HasFormContentType && !string.IsNullOrEmpty((string)contextLocal.HttpContext.Request.Form["overrideModule"]))
+                    else if (context.HttpContext.Request.HasFormContentType && !string.IsNullOrEmpty(context.HttpContext.Request.Form["overrideModule"]))
                     {
-                        result = (string)contextLocal.HttpContext.Request.Form["overrideModule"];
+                        result = context.HttpContext.Request.Form["overrideModule"];
                     }
                 }
             }
