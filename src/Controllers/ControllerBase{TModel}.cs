@@ -64,7 +64,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                         if (string.IsNullOrEmpty(data.AppKey))
                         {
-                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
+                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
                         }
 
                         if (!string.IsNullOrEmpty(data.AppKey))
@@ -112,31 +112,30 @@ namespace SOLLAVO.Core.Api.Controllers
                         HttpContext.Items["user"] = contextReq.User;
                         HttpContext.Items["company"] = contextReq.Company;
                         
-                        var p = new Permissions();
-                        object lallowed = null;
+                        var permissions = new Permissions();
+                        object cachedAllowed = null;
                         var allowed = false;
 
                         if (!allow)
                         {
                             var keyPermissions = "allowed" + user.GuidUser.ToString() + "_" + company.GuidCompany.ToString() + "_" + data.AppKey;
-                            lallowed = Cache.Caching.GetFromGlobal(keyPermissions);
+                            cachedAllowed = Cache.Caching.GetFromGlobal(keyPermissions);
 
-                            if (lallowed == null)
+                            if (cachedAllowed == null)
                             {
-                                allowed = p.IsAllowed(user, data.AppKey, null, "r", contextReq);
+                                allowed = permissions.IsAllowed(user, data.AppKey, null, "r", contextReq);
                                 Cache.Caching.SetToGlobal(allowed, keyPermissions);
                             }
                             else
                             {
-                                allowed = (bool) lallowed;
+                                allowed = (bool) cachedAllowed;
                             }
                         }
 
 
                         if (allow || allowed)
                         {
-                            var uiModel = new UIModel<TModel>();
-                            uiModel = GetContextModel(UIModelContextTypes.DisplayForm, default(TModel));
+                            var uiModel = GetContextModel(UIModelContextTypes.DisplayForm, default(TModel));
                             return ResolveApiResponse("success", "", "", uiModel);
                         }
                         else
@@ -217,7 +216,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                         if (string.IsNullOrEmpty(data.AppKey))
                         {
-                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
+                            data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
                         }
 
                         if (!string.IsNullOrEmpty(data.AppKey))
@@ -361,7 +360,7 @@ namespace SOLLAVO.Core.Api.Controllers
                             
                     if (string.IsNullOrEmpty(data.AppKey))
                     {
-                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area"); ;
+                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
                     }
                     
                     if (!string.IsNullOrEmpty(data.AppKey))
@@ -585,23 +584,23 @@ namespace SOLLAVO.Core.Api.Controllers
                         
                         ContextRequest = contextReq;
 
-                        var p = new Permissions();
-                        object lallowed = null;
+                        var permissions = new Permissions();
+                        object cachedAllowed = null;
                         var allowed = false;
 
                         if (!allow)
                         {
                             var keyPermissions = "allowed" + user.GuidUser.ToString() + "_" + company.GuidCompany.ToString() + "_" + data.AppKey;
-                            lallowed = Cache.Caching.GetFromGlobal(keyPermissions);
+                            cachedAllowed = Cache.Caching.GetFromGlobal(keyPermissions);
 
-                            if (lallowed == null)
+                            if (cachedAllowed == null)
                             {
-                                allowed = p.IsAllowed(user, data.AppKey, null, "r", contextReq);
+                                allowed = permissions.IsAllowed(user, data.AppKey, null, "r", contextReq);
                                 Cache.Caching.SetToGlobal(allowed, keyPermissions);
                             }
                             else
                             {
-                                allowed = (bool) lallowed;
+                                allowed = (bool) cachedAllowed;
                             }
                         }
 
@@ -612,7 +611,7 @@ namespace SOLLAVO.Core.Api.Controllers
                             
                             if (!string.IsNullOrEmpty(data.Fields))
                             {
-                                var splittedFields = data.Fields.Split(char.Parse(","));
+                                var splittedFields = data.Fields.Split(',');
                                 for (var i = 0; i < splittedFields.Length; i++)
                                 {
                                     string prop = splittedFields[i];
@@ -688,7 +687,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                     if (string.IsNullOrEmpty(data.AppKey))
                     {
-                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
+                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
                     }
 
                     if (!string.IsNullOrEmpty(data.AppKey))
@@ -756,7 +755,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
                     if (string.IsNullOrEmpty(data.AppKey))
                     {
-                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");;
+                        data.AppKey = Web.Utils.GetRouteDataOrQueryParam(ControllerContext, "area");
                     }
 
                     if (!string.IsNullOrEmpty(data.AppKey))
@@ -775,7 +774,7 @@ namespace SOLLAVO.Core.Api.Controllers
                     
                     if (!string.IsNullOrEmpty(data.Fields))
                     {
-                        contextReq.CustomQuery.SpecificProperties = data.Fields.Split(char.Parse(",")).ToList();
+                        contextReq.CustomQuery.SpecificProperties = data.Fields.Split(',').ToList();
                     }
 
                     contextReq.Company = company;
@@ -897,8 +896,8 @@ namespace SOLLAVO.Core.Api.Controllers
                 }
             }
 
-            var hashResponse =  Utils.SmartJsonSerialize(uiModel, contextRequest, false);
-            var response = "{\"status\":\"success\", \"data\" :" + hashResponse + "}";
+            var serializedItems =  Utils.SmartJsonSerialize(uiModel, contextRequest, false);
+            var response = "{\"status\":\"success\", \"data\" :" + serializedItems + "}";
 
             var oresponse  = HttpContext.Items["api-response"];
             var isSerializedResponse = HttpContext.Items["api-response-isserialized"];
