@@ -13,13 +13,13 @@ namespace SOLLAVO.Core.Api.Models
         public ListSettings()
         {
             PreventSelectPage = false;
-            PageSize = new Nullable<int>(15);
+            PageSize = 15;
         }
         
         public bool PreventSelectPage { get; set; }
 
         /// <summary>
-        /// Selecciona un tama침o de pagina diferente a 15
+        /// Selecciona un tamaño de pagina diferente a 15
         /// </summary>
         public int? PageSize { get; set; }
 

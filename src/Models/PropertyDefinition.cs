@@ -136,7 +136,7 @@ namespace SOLLAVO.Core.Api.Models
         }
         [Newtonsoft.Json.JsonIgnore]
         /// <summary>
-        /// Indica el tama침o que se mostrara para una imagen
+        /// Indica el tamaño que se mostrara para una imagen
         /// </summary>
         public ImageSize ImageSize { get; set; }
 
@@ -181,7 +181,7 @@ namespace SOLLAVO.Core.Api.Models
         private bool _PreventPopup;
 
         /// <summary>
-        /// M칰ltiples propiedades pueden contener informaci칩n del OID, Esto asegura que solo una tenga permitido navegar a otra ventana
+        /// Múltiples propiedades pueden contener información del OID, Esto asegura que solo una tenga permitido navegar a otra ventana
         /// </summary>
         [Newtonsoft.Json.JsonIgnore]
         public bool PreventPopUp { get { return _PreventPopup; } set { _PreventPopup = value; } }

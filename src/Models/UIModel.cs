@@ -775,28 +775,27 @@ namespace SOLLAVO.Core.Api.Models
         private void CreateDefaultActions()
         {
 
-            string actionKeyPDF = "Download";
-            ExportActionModel action = null;
-            action = new ExportActionModel();
+            string actionKeyDownload = "Download";
+            ExportActionModel action = new ExportActionModel();
             action.Format = "xlsx";
-            action.ActionKey = actionKeyPDF;
+            action.ActionKey = actionKeyDownload;
             action.Title = "Microsoft Office Excel";
             ExportActions.Add(action);
 
             action = new ExportActionModel();
-            action.ActionKey = actionKeyPDF;
+            action.ActionKey = actionKeyDownload;
             action.Format = "xml";
             action.Title = "XML";
             ExportActions.Add(action);
 
             action = new ExportActionModel();
-            action.ActionKey = actionKeyPDF;
+            action.ActionKey = actionKeyDownload;
             action.Format = "csv";
             action.Title = "CSV";
             ExportActions.Add(action);
 
             action = new ExportActionModel();
-            action.ActionKey = actionKeyPDF;
+            action.ActionKey = actionKeyDownload;
             action.Format = "pdf";
             action.Title = "PDF";
             ExportActions.Add(action);
