@@ -10,10 +10,7 @@ namespace SOLLAVO.Core.Api.Code
 
             // The SignalR user id is the e-mail claim, so messages sent to a user go to that
             // address; the result is null when the claim is absent.
-            var userId = connection.User?.FindFirst(System.Security.Claims.ClaimTypes.Email)?.Value;
-           
-
-            return userId;
+            return connection.User?.FindFirst(System.Security.Claims.ClaimTypes.Email)?.Value;
         }
     }
 

@@ -17,7 +17,7 @@ namespace SOLLAVO.Core.Api.Controllers
 
 
 
-            List<secModule> domainListApp = new List<secModule>();
+            List<secModule> domainListApp;
 
 
             if (domainsApps == null)
